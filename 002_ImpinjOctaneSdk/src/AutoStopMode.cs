@@ -1,0 +1,10 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// How an autostop is triggered; None stops only when asked.
+    /// </summary>
+    public enum AutoStopMode
+    {
+        None = 0,
+    }
+}

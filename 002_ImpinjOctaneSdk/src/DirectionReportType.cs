@@ -1,0 +1,9 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// The kind of event a direction report tells of.
+    /// </summary>
+    public enum DirectionReportType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// The state of the tag population a direction report comes from.
+    /// </summary>
+    public enum DirectionTagPopulationStatus
+    {
+    }
+}

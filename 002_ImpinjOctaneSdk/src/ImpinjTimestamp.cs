@@ -1,0 +1,9 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// A time the reader reports, such as when a tag was first or last seen.
+    /// </summary>
+    public class ImpinjTimestamp
+    {
+    }
+}

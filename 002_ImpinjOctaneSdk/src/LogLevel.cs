@@ -1,0 +1,9 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// The level of a log entry.
+    /// </summary>
+    public enum LogLevel
+    {
+    }
+}

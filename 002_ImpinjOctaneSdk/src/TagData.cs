@@ -1,0 +1,9 @@
+namespace Impinj.OctaneSdk
+{
+    /// <summary>
+    /// Data read from or written to a tag, such as its EPC.
+    /// </summary>
+    public class TagData
+    {
+    }
+}
