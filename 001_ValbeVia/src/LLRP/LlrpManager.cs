@@ -913,6 +913,9 @@ namespace ValbeVia.LLRP
                                     case ProgramConstants.PrivevelTagType.PCT200:
                                         _tagMemory = new PCT200Memory();
                                         break;
+                                    case ProgramConstants.PrivevelTagType.PCT300:
+                                        _tagMemory = new PCT300Memory();
+                                        break;
                                     default:
                                         _logger.Error("Error Processing Tag Type and Memory");
                                         return;
