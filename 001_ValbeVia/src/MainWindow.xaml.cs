@@ -2844,7 +2844,7 @@ namespace ValbeVia
             readerConfig.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             int i = 0;
-            foreach (TxPowerTableEntry txPower in Impinj_ReaderAPI.ReaderCapabilities.TxPowers)
+            foreach (TxPowerEntry txPower in Impinj_ReaderAPI.ReaderCapabilities.TxPowers)
             {
                 // Power entries are in dBm and are registered as hundredths, so 30.0 dBm is stored
                 // as 3000 under its table index.
