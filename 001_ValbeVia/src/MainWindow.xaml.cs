@@ -26,7 +26,7 @@ using ListViewItem = System.Windows.Forms.ListViewItem;
 
 using Symbol.RFID3;
 
-using ProgramConstants = ValbeVia.ProgramConstants;
+using static ValbeVia.ProgramConstants;
 using ValbeVia.EventArguments;
 using ValbeVia.Logging;
 using ValbeVia.TagMemory;

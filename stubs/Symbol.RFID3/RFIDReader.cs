@@ -203,7 +203,7 @@ namespace Symbol.RFID3
                     }
                     continue;
                 }
-                var tag = new TagData { TagID = epc, OpCode = ACCESS_OPERATION_CODE.ACCESS_OPERATION_NONE };
+                var tag = new TagData { TagID = epc, PC = (ushort)((epc.Length / 4) << 11), OpCode = ACCESS_OPERATION_CODE.ACCESS_OPERATION_NONE };
                 if (data.AccessCommandOpSpecResult?.FirstOrDefault() is PARAM_C1G2ReadOpSpecResult read)
                 {
                     tag.OpCode = ACCESS_OPERATION_CODE.ACCESS_OPERATION_READ;

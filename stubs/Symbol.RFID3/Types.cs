@@ -26,6 +26,7 @@ namespace Symbol.RFID3
         public uint TagSeenCount { get; internal set; } = 1;
         public ushort AntennaID { get; internal set; } = 1;
         public short PeakRSSI { get; internal set; }
+        public ushort PC { get; internal set; }
         public ACCESS_OPERATION_CODE OpCode { get; internal set; }
         public ACCESS_OPERATION_STATUS OpStatus { get; internal set; }
     }
