@@ -842,8 +842,8 @@ namespace ValbeVia
         }
 
         /// <summary>
-        /// On the LLRP path the manager owns the tag list and clears it. On the other back ends
-        /// this clears the local Hashtable, the seen total and the bound list.
+        /// On the LLRP path the manager clears its tag list and the bound list is cleared. On the
+        /// other back ends this clears the local Hashtable, the seen total and the bound list.
         /// </summary>
         private void Button_ClearTagList_Click(object sender, RoutedEventArgs e)
         {
@@ -853,6 +853,7 @@ namespace ValbeVia
             {
                 case App.CommTypes.LLRP:
                     LLRP.LlrpManager.Instance.ClearTags();
+                    _tagInfoList?.Clear();
                     break;
 
                 default:
@@ -3058,9 +3059,9 @@ namespace ValbeVia
                     }
                     workEventArgs.Result = "Disconnect Succeed";
                 }
-                catch (Symbol.RFID3.OperationFailureException ex)
+                catch (OctaneSdkException ex)
                 {
-                    workEventArgs.Result = ex.Result;
+                    workEventArgs.Result = ex.Message;
                 }
             }
         }
@@ -3413,10 +3414,15 @@ namespace ValbeVia
         }
 
         /// <summary>
-        /// Resets the button to Open, re-enables it and logs whether the close succeeded.
+        /// Marks the connection closed, greys out Configure, Read and Stop, resets the button to
+        /// Open, re-enables it and logs whether the close succeeded.
         /// </summary>
         private void LLRP_CloseConnection_Callback(bool success)
         {
+            LLRP_Is_Connected = false;
+            EnableConfigButton = false;
+            EnableReadButton = false;
+            EnableStopButton = false;
             EnableOpenClose = true;
 
             OpenCloseButtonText = OpenText;

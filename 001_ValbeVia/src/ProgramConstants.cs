@@ -92,6 +92,7 @@ namespace ValbeVia
       { PrivevelTagType.PCTOLD100, "E200680D"},
       { PrivevelTagType.PCT200, "504F57455243415354200"},
       { PrivevelTagType.PCT300, "504F57455243415354300"},
+      { PrivevelTagType.PCT1837, "1837"},
     };
 
     /// <summary>

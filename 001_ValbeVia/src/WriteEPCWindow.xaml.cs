@@ -114,7 +114,7 @@ namespace ValbeVia
     private void Button_Set_Click(object sender, RoutedEventArgs e)
     {
       _logger.Event("EventType=ButtonPress, Name={0}", ((System.Windows.Controls.Button)sender).Name);
-      if (!string.IsNullOrEmpty(this.SelectedKey))
+      if (ProgramConstants.PCHeaderDictionary.ContainsKey(this.SelectedKey ?? string.Empty))
       {
         this.DialogResult = true;
       }
