@@ -166,7 +166,7 @@ namespace ValbeVia.Tests
         public void WritesFlagsIntoWordTwo()
         {
             Open(Reader.Pct200Line(80));
-            var e = Write(cb => _manager.SetFlags(cb, Reader.Pct200, ProgramConstants.PrivevelTagType.PCT200, ProgramConstants.WriteFlagActions.SetStartFlag, "0001"));
+            var e = Write(cb => _manager.SetFlags(cb, Reader.Pct200, ProgramConstants.PrivevelTagType.PCT200, ProgramConstants.WriteFlagActions.SetStartFlag, "01"));
             Assert.True(e.Success);
             Assert.Equal(Reader.Pct200, e.EPC);
             Assert.Equal(1, _reader.Tags[0].User[2]);
@@ -176,7 +176,7 @@ namespace ValbeVia.Tests
         public void WriteThatOverrunsTheTagEndsWithMaxAttempts()
         {
             Open(Reader.Pct100 + " 0005 0005");
-            var e = Write(cb => _manager.SetFlags(cb, Reader.Pct100, ProgramConstants.PrivevelTagType.PCT100, ProgramConstants.WriteFlagActions.SetLocateFlag, "0001"));
+            var e = Write(cb => _manager.SetFlags(cb, Reader.Pct100, ProgramConstants.PrivevelTagType.PCT100, ProgramConstants.WriteFlagActions.SetLocateFlag, "01"));
             Assert.False(e.Success);
             Assert.Equal("Max Attempts", e.Message);
         }
@@ -201,9 +201,12 @@ namespace ValbeVia.Tests
             Open(Reader.Pct100 + " 0005 0005 0001 003C 6003 8800");
             var capabilities = new TaskCompletionSource<MSG_GET_READER_CAPABILITIES_RESPONSE>();
             _manager.GetCapability(r => capabilities.SetResult(r));
-            var bands = Reader.Wait(capabilities).RegulatoryCapabilities.UHFBandCapabilities;
-            Assert.Equal(3000, bands.TransmitPowerLevelTableEntry.Last().TransmitPowerValue);
-            Assert.Contains("<C1G2UHFRFModeTableEntry>", bands.ToString());
+            var response = Reader.Wait(capabilities);
+            Assert.Equal(3000, response.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry.Last().TransmitPowerValue);
+            var modes = System.Xml.Linq.XElement.Parse(response.ToString()).Descendants("C1G2UHFRFModeTableEntry")
+                .Select(x => new ReaderConfig.ModeTableEntry(x).GetString()).ToList();
+            Assert.Equal(4, modes.Count);
+            Assert.Equal("Mode 2: MODULATION_DSB_ASK,2000,DRV_64_3,20000,20000,0,MV_4,274000", modes[2]);
 
             var set = new TaskCompletionSource<bool>();
             var settings = new LlrpManager.ReaderSettings { TxPowerIndex = 40, ModeIndex = 2, Session = 2, TagPopEst = 16, TagTransitTime = 5, EnableFilter = true, Mask = "504F" };

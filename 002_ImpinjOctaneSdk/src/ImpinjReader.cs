@@ -25,14 +25,14 @@ namespace Impinj.OctaneSdk
         private Settings _applied;
         private uint _lastSequenceId;
 
+        private readonly string _address;
+        private readonly string _name;
+
         public ImpinjReader(string address, string name)
         {
-            Address = address;
-            Name = name;
+            _address = address;
+            _name = name;
         }
-
-        public string Address { get; }
-        public string Name { get; }
         public ReaderCapabilities ReaderCapabilities { get; private set; } = new ReaderCapabilities();
 
         public event TagsReportedHandler TagsReported;
@@ -52,8 +52,8 @@ namespace Impinj.OctaneSdk
         public void Connect()
         {
             ENUM_ConnectionAttemptStatusType status;
-            if (!_client.Open(Address, TimeoutMs, out status))
-                throw new ConnectException($"Failed to connect to {Address}: {status}", ApplicationConnectionState.FailedReaderNotOnNetwork);
+            if (!_client.Open(_address, TimeoutMs, out status))
+                throw new ConnectException($"{_name}: failed to connect to {_address}: {status}", ApplicationConnectionState.FailedReaderNotOnNetwork);
             _client.OnRoAccessReportReceived += HandleReport;
 
             var bands = Request((out MSG_ERROR_MESSAGE e) => _client.GET_READER_CAPABILITIES(new MSG_GET_READER_CAPABILITIES(), out e, TimeoutMs), r => r.LLRPStatus)
@@ -317,9 +317,9 @@ namespace Impinj.OctaneSdk
                     foreach (IParameter result in data.AccessCommandOpSpecResult)
                     {
                         if (result is PARAM_C1G2ReadOpSpecResult read && read.Result == ENUM_C1G2ReadResultType.Success)
-                            opReport.Results.Add(new TagReadOpResult { Tag = tag, Sequence = sequence, Data = TagData.FromWordList(read.ReadData.data) });
+                            opReport.Results.Add(new TagReadOpResult { Tag = tag, Data = TagData.FromWordList(read.ReadData.data) });
                         else if (result is PARAM_C1G2WriteOpSpecResult write)
-                            opReport.Results.Add(new TagWriteOpResult { Tag = tag, Sequence = sequence, Result = (WriteResultStatus)write.Result, NumWordsWritten = write.NumWordsWritten });
+                            opReport.Results.Add(new TagWriteOpResult { Tag = tag, Result = (WriteResultStatus)write.Result, NumWordsWritten = write.NumWordsWritten });
                     }
                 }
                 if (_applied != null && _applied.Report.Mode == ReportMode.BatchAfterStop)

@@ -23,7 +23,6 @@ namespace Impinj.OctaneSdk
     public class TagOpResult
     {
         public Tag Tag { get; set; }
-        public TagOpSequence Sequence { get; set; }
     }
 
     public class TagReadOpResult : TagOpResult

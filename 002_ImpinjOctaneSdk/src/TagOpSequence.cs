@@ -40,6 +40,6 @@ namespace Impinj.OctaneSdk
         public TargetTag TargetTag { get; set; } = new TargetTag();
         public List<PrimitiveParams> Ops { get; } = new List<PrimitiveParams>();
         public ushort ExecutionCount { get; set; }
-        public uint Id { get; internal set; }
+        internal uint Id { get; set; }
     }
 }

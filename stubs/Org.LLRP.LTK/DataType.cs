@@ -70,14 +70,15 @@ namespace Org.LLRP.LTK.LLRPV1.DataType
         }
 
         /// <summary>
-        /// Four hex digits a word, e.g. "0004003C" gives 0x0004 and 0x003C; spaces are ignored.
+        /// Four hex digits a word, e.g. "0004003C" gives 0x0004 and 0x003C; a shorter last group
+        /// is a word of its own, so "04" gives 0x0004. Spaces are ignored.
         /// </summary>
         public static UInt16Array FromHexString(string hex)
         {
             var array = new UInt16Array();
             hex = (hex ?? string.Empty).Replace(" ", "");
-            for (int i = 0; i + 4 <= hex.Length; i += 4)
-                array.Add(Convert.ToUInt16(hex.Substring(i, 4), 16));
+            for (int i = 0; i < hex.Length; i += 4)
+                array.Add(Convert.ToUInt16(hex.Substring(i, Math.Min(4, hex.Length - i)), 16));
             return array;
         }
 

@@ -104,11 +104,12 @@ namespace Symbol.RFID3
     }
 
     /// <summary>
-    /// The reader's notifications: ReadNotify when tags were read, StatusNotify for status events.
+    /// The reader's notifications: ReadNotify when tags were read. The stand-in keeps no tag
+    /// buffer of limited size, so StatusNotify's buffer events never come.
     /// </summary>
     public class Events
     {
-        public enum STATUS_EVENT_TYPE { BUFFER_FULL_WARNING_EVENT, BUFFER_FULL_EVENT, INVENTORY_START_EVENT, INVENTORY_STOP_EVENT }
+        public enum STATUS_EVENT_TYPE { BUFFER_FULL_WARNING_EVENT, BUFFER_FULL_EVENT }
 
         public class ReadEventData
         {
@@ -151,11 +152,6 @@ namespace Symbol.RFID3
         internal void RaiseRead(object sender)
         {
             ReadNotify?.Invoke(sender, new ReadEventArgs());
-        }
-
-        internal void RaiseStatus(object sender, STATUS_EVENT_TYPE type)
-        {
-            StatusNotify?.Invoke(sender, new StatusEventArgs { StatusEventData = new StatusEventData { StatusEventType = type } });
         }
     }
 
