@@ -224,6 +224,46 @@ namespace ValbeVia.Tests
             Assert.Equal("504F", inventory.C1G2Filter[0].C1G2TagInventoryMask.TagMask.ToHexString());
         }
 
+        /// <summary>
+        /// Runs in a domain of its own, so that shutting down its LlrpManager leaves this one's.
+        /// </summary>
+        public class ShutDownProbe : MarshalByRefObject
+        {
+            public int InventoryEventsAfterShutDown()
+            {
+                using (var reader = Reader.Start(Reader.Pct100 + " 0005 0005 0001 003C 6003 8800"))
+                {
+                    var manager = LlrpManager.Instance;
+                    var opened = new TaskCompletionSource<bool>();
+                    manager.OpenReaderConnection(Reader.Address(reader), (ok, text) => opened.SetResult(ok));
+                    Reader.Wait(opened);
+                    manager.SetupRoSpecs(null);
+                    int events = 0;
+                    manager.TagInventoryUpdateEvent += (s, e) => System.Threading.Interlocked.Increment(ref events);
+                    manager.ShutDown();
+                    manager.ReadTags(null);
+                    System.Threading.Thread.Sleep(1000);
+                    manager.CloseReaderConnection(null);
+                    return events;
+                }
+            }
+        }
+
+        [Fact]
+        public void ShutDownStopsHandlingReports()
+        {
+            AppDomain domain = AppDomain.CreateDomain("ShutDown", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var probe = (ShutDownProbe)domain.CreateInstanceAndUnwrap(typeof(ShutDownProbe).Assembly.FullName, typeof(ShutDownProbe).FullName);
+                Assert.Equal(0, probe.InventoryEventsAfterShutDown());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         [Fact]
         public void LtkConnectionExchangesAFramedRequestAndReply()
         {

@@ -1,3 +1,6 @@
+/*
+ * How an autostop is triggered, as AutoStopSettings holds it.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * The regulatory standards that the reader-mode lookup names.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * The event type a direction report carries.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

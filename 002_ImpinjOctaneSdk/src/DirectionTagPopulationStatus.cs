@@ -1,3 +1,6 @@
+/*
+ * The tag population status a direction report carries.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

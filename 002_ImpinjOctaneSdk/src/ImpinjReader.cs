@@ -1,3 +1,7 @@
+/*
+ * A reader reached over LLRP through the LLRP toolkit client: settings, op sequences, start, stop
+ * and reports.
+ */
 using System;
 using System.Collections.Generic;
 using System.Linq;

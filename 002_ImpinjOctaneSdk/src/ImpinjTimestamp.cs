@@ -1,3 +1,6 @@
+/*
+ * A time a direction report carries.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * The level a log entry carries.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

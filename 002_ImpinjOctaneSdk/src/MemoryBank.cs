@@ -1,3 +1,6 @@
+/*
+ * The memory banks of a C1G2 tag, as the primitive and tag-op parameters name them.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

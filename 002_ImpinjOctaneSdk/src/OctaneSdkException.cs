@@ -1,3 +1,6 @@
+/*
+ * The exception this library throws when a call fails.
+ */
 using System;
 
 namespace Impinj.OctaneSdk

@@ -1,3 +1,6 @@
+/*
+ * Base of the primitive read and write parameters.
+ */
 using System;
 
 namespace Impinj.OctaneSdk

@@ -1,3 +1,6 @@
+/*
+ * The events ImpinjReader raises, their handlers, and the reader capabilities it reads.
+ */
 using System.Collections.Generic;
 
 namespace Impinj.OctaneSdk

@@ -1,3 +1,6 @@
+/*
+ * The RF operating modes that the reader-mode lookup names.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * The reader models that the antenna and reader-mode lookups know.
+ */
 namespace Impinj.OctaneSdk
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * The reader settings ApplySettings sends: reports, antennas, RF mode, session and tag population.
+ */
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,3 +1,6 @@
+/*
+ * Tag data as 16-bit words: an EPC, data read from a tag or data to write.
+ */
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,6 @@
+/*
+ * The results of op sequences on tags: read data and write outcomes.
+ */
 using System.Collections.Generic;
 
 namespace Impinj.OctaneSdk

@@ -1,3 +1,6 @@
+/*
+ * Op sequences: reads and writes run on the tags a target selects.
+ */
 using System.Collections.Generic;
 
 namespace Impinj.OctaneSdk

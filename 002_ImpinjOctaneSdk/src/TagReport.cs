@@ -1,3 +1,6 @@
+/*
+ * The tags a reader reports, each with its EPC and what the report includes.
+ */
 using System.Collections.Generic;
 
 namespace Impinj.OctaneSdk
