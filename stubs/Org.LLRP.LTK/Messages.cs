@@ -101,7 +101,6 @@ namespace Org.LLRP.LTK.LLRPV1
         public ushort AntennaID;
         public ENUM_GetReaderConfigRequestedData RequestedData;
         public ushort GPIPortNum;
-        public ushort GPOPortNum;
     }
     public class MSG_GET_READER_CONFIG_RESPONSE : Message
     {
