@@ -16,7 +16,6 @@ namespace Org.LLRP.LTK.LLRPV1
     {
         private TcpClient _tcp;
         private NetworkStream _stream;
-        private readonly object _sendLock = new object();
         private readonly ConcurrentDictionary<uint, Reply> _pending = new ConcurrentDictionary<uint, Reply>();
         private Reply _connectionAttempt;
 
@@ -102,34 +101,12 @@ namespace Org.LLRP.LTK.LLRPV1
             try
             {
                 while (true)
-                {
-                    byte[] header = ReadExactly(stream, 10);
-                    int length = (header[2] << 24) | (header[3] << 16) | (header[4] << 8) | header[5];
-                    byte[] frame = new byte[length];
-                    header.CopyTo(frame, 0);
-                    ReadExactly(stream, length - 10).CopyTo(frame, 10);
-                    Message msg;
-                    LLRPBinaryDecoder.Decode(ref frame, out msg);
-                    Dispatch(msg);
-                }
+                    Dispatch(LLRPFrame.Read(stream));
             }
             catch (Exception)
             {
                 // The connection closed; pending requests time out.
             }
-        }
-
-        private static byte[] ReadExactly(NetworkStream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int read = 0; read < count;)
-            {
-                int n = stream.Read(buffer, read, count - read);
-                if (n == 0)
-                    throw new SocketException((int)SocketError.ConnectionReset);
-                read += n;
-            }
-            return buffer;
         }
 
         private void Dispatch(Message msg)
@@ -166,9 +143,7 @@ namespace Org.LLRP.LTK.LLRPV1
             _pending[msg.MSG_ID] = reply;
             try
             {
-                byte[] frame = Util.ConvertBitArrayToByteArray(msg.ToBitArray());
-                lock (_sendLock)
-                    _stream.Write(frame, 0, frame.Length);
+                LLRPFrame.Write(_stream, msg);
             }
             catch (Exception)
             {

@@ -4,6 +4,7 @@
  * message ID) followed by the stand-in's own encoding of the message, its ToString() XML in UTF-8.
  */
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Threading;
 using Org.LLRP.LTK.LLRPV1.DataType;
@@ -81,6 +82,47 @@ namespace Org.LLRP.LTK.LLRPV1
             string xml = Encoding.UTF8.GetString(data, 10, length - 10);
             msg = LLRPXmlCodec.DecodeMessage(xml);
             msg.MSG_ID = id;
+        }
+    }
+
+    /// <summary>
+    /// Reads and writes whole LLRP frames on a stream, for the client and the stand-in reader.
+    /// </summary>
+    public static class LLRPFrame
+    {
+        public static Message Read(Stream stream)
+        {
+            byte[] header = ReadExactly(stream, 10);
+            int length = (header[2] << 24) | (header[3] << 16) | (header[4] << 8) | header[5];
+            byte[] frame = new byte[length];
+            header.CopyTo(frame, 0);
+            ReadExactly(stream, length - 10).CopyTo(frame, 10);
+            Message msg;
+            LLRPBinaryDecoder.Decode(ref frame, out msg);
+            return msg;
+        }
+
+        /// <summary>
+        /// Writes under a lock on the stream, so frames from several threads do not interleave.
+        /// </summary>
+        public static void Write(Stream stream, Message msg)
+        {
+            byte[] frame = Util.ConvertBitArrayToByteArray(msg.ToBitArray());
+            lock (stream)
+                stream.Write(frame, 0, frame.Length);
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            byte[] buffer = new byte[count];
+            for (int read = 0; read < count;)
+            {
+                int n = stream.Read(buffer, read, count - read);
+                if (n == 0)
+                    throw new EndOfStreamException();
+                read += n;
+            }
+            return buffer;
         }
     }
 

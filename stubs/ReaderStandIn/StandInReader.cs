@@ -99,7 +99,7 @@ namespace ReaderStandIn
                         _client?.Close();
                         _client = stream;
                     }
-                    Send(stream, new MSG_READER_EVENT_NOTIFICATION
+                    LLRPFrame.Write(stream, new MSG_READER_EVENT_NOTIFICATION
                     {
                         ReaderEventNotificationData = new PARAM_ReaderEventNotificationData
                         {
@@ -122,18 +122,12 @@ namespace ReaderStandIn
             {
                 while (!_disposed)
                 {
-                    byte[] header = ReadExactly(stream, 10);
-                    int length = (header[2] << 24) | (header[3] << 16) | (header[4] << 8) | header[5];
-                    byte[] frame = new byte[length];
-                    header.CopyTo(frame, 0);
-                    ReadExactly(stream, length - 10).CopyTo(frame, 10);
-                    Message request;
-                    LLRPBinaryDecoder.Decode(ref frame, out request);
+                    Message request = LLRPFrame.Read(stream);
                     Message reply;
                     lock (_lock)
                         reply = Answer(request);
                     reply.MSG_ID = request.MSG_ID;
-                    Send(stream, reply);
+                    LLRPFrame.Write(stream, reply);
                     if (request is MSG_CLOSE_CONNECTION)
                     {
                         stream.Close();
@@ -145,26 +139,6 @@ namespace ReaderStandIn
             {
                 // The client went away.
             }
-        }
-
-        private static byte[] ReadExactly(Stream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int read = 0; read < count;)
-            {
-                int n = stream.Read(buffer, read, count - read);
-                if (n == 0)
-                    throw new EndOfStreamException();
-                read += n;
-            }
-            return buffer;
-        }
-
-        private static void Send(Stream stream, Message msg)
-        {
-            byte[] frame = Util.ConvertBitArrayToByteArray(msg.ToBitArray());
-            lock (stream)
-                stream.Write(frame, 0, frame.Length);
         }
 
         private static PARAM_LLRPStatus Status(string error = null)
@@ -349,7 +323,7 @@ namespace ReaderStandIn
                 try
                 {
                     foreach (Message msg in messages)
-                        Send(client, msg);
+                        LLRPFrame.Write(client, msg);
                 }
                 catch (Exception)
                 {
