@@ -677,8 +677,6 @@ namespace ValbeVia
                 EnableOpenClose = false;
                 ShowSettingsDialog(true);
                 EnableOpenClose = true;
-
-                FirstActivation = false;
             }
         }
 
@@ -1265,6 +1263,7 @@ namespace ValbeVia
             settingsWindow.Owner = App.Current.MainWindow;
             settingsWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
+            FirstActivation = false;
             settingsWindow.ShowDialog();
 
             // Settings are applied only when the dialog marked them as set. The timeout setting is
