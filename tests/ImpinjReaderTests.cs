@@ -75,16 +75,16 @@ namespace ValbeVia.Tests
         }
 
         [Fact]
-        public void ReadSequenceDeliversEachTagsUserWordsWhenStopped()
+        public void ReadSequenceDeliversEachTagsUserWordsWhenStoppedAndAnEmptyReadForShortMemory()
         {
             using (var standIn = Reader.Start(Reader.Pct200Line(80), Short + " 0005 0005"))
             {
                 ImpinjReader reader = Connect(standIn);
-                var reads = Run(reader).OfType<TagReadOpResult>().ToList();
-                Assert.NotEmpty(reads);
-                Assert.All(reads, r => Assert.Equal(Reader.Pct200, r.Tag.Epc.ToHexString()));
-                Assert.StartsWith("00C8 0000", reads[0].Data.ToString());
-                Assert.Equal(32, reads[0].Data.ToList().Count);
+                var reads = Run(reader).OfType<TagReadOpResult>().ToLookup(r => r.Tag.Epc.ToHexString());
+                Assert.StartsWith("00C8 0000", reads[Reader.Pct200].First().Data.ToString());
+                Assert.Equal(32, reads[Reader.Pct200].First().Data.ToList().Count);
+                Assert.NotEmpty(reads[Short]);
+                Assert.All(reads[Short], r => Assert.Empty(r.Data.ToList()));
                 reader.Disconnect();
                 Assert.False(reader.IsConnected);
             }

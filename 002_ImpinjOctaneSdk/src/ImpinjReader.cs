@@ -320,8 +320,8 @@ namespace Impinj.OctaneSdk
                     _executions[accessSpecId]++;
                     foreach (IParameter result in data.AccessCommandOpSpecResult)
                     {
-                        if (result is PARAM_C1G2ReadOpSpecResult read && read.Result == ENUM_C1G2ReadResultType.Success)
-                            opReport.Results.Add(new TagReadOpResult { Tag = tag, Data = TagData.FromWordList(read.ReadData.data) });
+                        if (result is PARAM_C1G2ReadOpSpecResult read)
+                            opReport.Results.Add(new TagReadOpResult { Tag = tag, Data = TagData.FromWordList(read.Result == ENUM_C1G2ReadResultType.Success ? read.ReadData.data : new List<ushort>()) });
                         else if (result is PARAM_C1G2WriteOpSpecResult write)
                             opReport.Results.Add(new TagWriteOpResult { Tag = tag, Result = (WriteResultStatus)write.Result, NumWordsWritten = write.NumWordsWritten });
                     }

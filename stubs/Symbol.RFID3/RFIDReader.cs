@@ -22,7 +22,10 @@ namespace Symbol.RFID3
         private readonly int _timeoutMs;
         internal readonly LLRPClient Client = new LLRPClient();
         private readonly List<TagData> _readTags = new List<TagData>();
-        private TaskCompletionSource _single;
+        private readonly object _state = new object();
+        private volatile TaskCompletionSource _single;
+        private volatile bool _inventory;
+        private bool _sequenceSpec;
 
         internal class TaskCompletionSource
         {
@@ -67,6 +70,7 @@ namespace Symbol.RFID3
 
             Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ROSPEC(new MSG_DELETE_ROSPEC { ROSpecID = 0 }, out e, _timeoutMs));
             Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = 0 }, out e, _timeoutMs));
+            _inventory = _sequenceSpec = false;
             var antennas = new UInt16Array();
             antennas.Add(1);
             var roSpec = new PARAM_ROSpec
@@ -114,60 +118,113 @@ namespace Symbol.RFID3
             return response;
         }
 
-        internal void Start(uint accessSpecId, string epc, IParameter op)
+        /// <summary>
+        /// Adds the AccessSpec and enables it; a spec with an EPC runs only on that tag.
+        /// </summary>
+        private void AddAccessSpec(uint accessSpecId, string epc, IParameter op)
         {
-            Request((out MSG_ERROR_MESSAGE e) => Client.STOP_ROSPEC(new MSG_STOP_ROSPEC { ROSpecID = RoSpecId }, out e, _timeoutMs));
-            Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = 0 }, out e, _timeoutMs));
-            if (op != null)
+            var target = new PARAM_C1G2TargetTag
             {
-                var target = new PARAM_C1G2TargetTag
+                MB = new TwoBits(1), Pointer = 32, Match = true,
+                TagData = LLRPBitArray.FromHexString(epc), TagMask = LLRPBitArray.FromHexString(new string('F', (epc ?? "").Length)),
+            };
+            var accessSpec = new PARAM_AccessSpec
+            {
+                AccessSpecID = accessSpecId,
+                ROSpecID = RoSpecId,
+                ProtocolID = ENUM_AirProtocols.EPCGlobalClass1Gen2,
+                AccessSpecStopTrigger = new PARAM_AccessSpecStopTrigger { AccessSpecStopTrigger = ENUM_AccessSpecStopTriggerType.Null },
+                AccessCommand = new PARAM_AccessCommand
                 {
-                    MB = new TwoBits(1), Pointer = 32, Match = true,
-                    TagData = LLRPBitArray.FromHexString(epc), TagMask = LLRPBitArray.FromHexString(new string('F', (epc ?? "").Length)),
-                };
-                var accessSpec = new PARAM_AccessSpec
-                {
-                    AccessSpecID = accessSpecId,
-                    ROSpecID = RoSpecId,
-                    ProtocolID = ENUM_AirProtocols.EPCGlobalClass1Gen2,
-                    AccessSpecStopTrigger = new PARAM_AccessSpecStopTrigger { AccessSpecStopTrigger = ENUM_AccessSpecStopTriggerType.Null },
-                    AccessCommand = new PARAM_AccessCommand
-                    {
-                        AirProtocolTagSpec = new UNION_AirProtocolTagSpec { new PARAM_C1G2TagSpec { C1G2TargetTag = new[] { target } } },
-                        AccessCommandOpSpec = new UNION_AccessCommandOpSpec { op },
-                    },
-                };
-                Request((out MSG_ERROR_MESSAGE e) => Client.ADD_ACCESSSPEC(new MSG_ADD_ACCESSSPEC { AccessSpec = accessSpec }, out e, _timeoutMs));
-                Request((out MSG_ERROR_MESSAGE e) => Client.ENABLE_ACCESSSPEC(new MSG_ENABLE_ACCESSSPEC { AccessSpecID = accessSpecId }, out e, _timeoutMs));
-            }
+                    AirProtocolTagSpec = new UNION_AirProtocolTagSpec { new PARAM_C1G2TagSpec { C1G2TargetTag = new[] { target } } },
+                    AccessCommandOpSpec = new UNION_AccessCommandOpSpec { op },
+                },
+            };
+            Request((out MSG_ERROR_MESSAGE e) => Client.ADD_ACCESSSPEC(new MSG_ADD_ACCESSSPEC { AccessSpec = accessSpec }, out e, _timeoutMs));
+            Request((out MSG_ERROR_MESSAGE e) => Client.ENABLE_ACCESSSPEC(new MSG_ENABLE_ACCESSSPEC { AccessSpecID = accessSpecId }, out e, _timeoutMs));
+        }
+
+        private void DeleteAccessSpec(uint accessSpecId)
+        {
+            Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = accessSpecId }, out e, _timeoutMs));
+        }
+
+        private void StartRoSpec()
+        {
             Request((out MSG_ERROR_MESSAGE e) => Client.START_ROSPEC(new MSG_START_ROSPEC { ROSpecID = RoSpecId }, out e, _timeoutMs));
         }
 
-        internal void Stop()
+        private void StopRoSpec()
         {
             Request((out MSG_ERROR_MESSAGE e) => Client.STOP_ROSPEC(new MSG_STOP_ROSPEC { ROSpecID = RoSpecId }, out e, _timeoutMs));
         }
 
         /// <summary>
+        /// Starts the inventory, with the op run on every tag when one is given. The AccessSpec of
+        /// an access operation in progress stays, and so does its ROSpec.
+        /// </summary>
+        internal void StartInventory(IParameter op)
+        {
+            lock (_state)
+            {
+                if (_sequenceSpec)
+                    DeleteAccessSpec(SequenceSpecId);
+                _sequenceSpec = false;
+                if (op != null)
+                {
+                    AddAccessSpec(SequenceSpecId, null, op);
+                    _sequenceSpec = true;
+                }
+                StartRoSpec();
+                _inventory = true;
+            }
+        }
+
+        /// <summary>
+        /// Stops the inventory and removes its AccessSpec; the ROSpec runs on while an access
+        /// operation is in progress.
+        /// </summary>
+        internal void StopInventory()
+        {
+            lock (_state)
+            {
+                _inventory = false;
+                if (_single == null)
+                    StopRoSpec();
+                if (_sequenceSpec)
+                    DeleteAccessSpec(SequenceSpecId);
+                _sequenceSpec = false;
+            }
+        }
+
+        /// <summary>
         /// Runs one access operation on the tag with this EPC and returns its result; throws when
-        /// the tag does not answer in time.
+        /// the tag does not answer in time. A running inventory keeps running, with its AccessSpec.
         /// </summary>
         internal PARAM_TagReportData Single(string epc, IParameter op)
         {
             var single = new TaskCompletionSource { Epc = epc.ToUpperInvariant() };
-            _single = single;
+            lock (_state)
+            {
+                AddAccessSpec(SingleSpecId, single.Epc, op);
+                _single = single;
+            }
             try
             {
-                Start(SingleSpecId, single.Epc, op);
+                StartRoSpec();
                 if (!single.Done.Wait(_timeoutMs))
                     throw new OperationFailureException(RFIDResults.RFID_ACCESS_TAG_NOT_FOUND, "Tag " + epc + " not found");
                 return single.Report;
             }
             finally
             {
-                _single = null;
-                Stop();
-                Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = SingleSpecId }, out e, _timeoutMs));
+                lock (_state)
+                {
+                    if (!_inventory)
+                        StopRoSpec();
+                    _single = null;
+                    DeleteAccessSpec(SingleSpecId);
+                }
             }
         }
 
@@ -194,15 +251,17 @@ namespace Symbol.RFID3
                 IParameter epcParameter = data.EPCParameter?.FirstOrDefault();
                 string epc = ((epcParameter as PARAM_EPC_96)?.EPC ?? (epcParameter as PARAM_EPCData)?.EPC ?? new LLRPBitArray()).ToHexString();
                 TaskCompletionSource single = _single;
-                if (single != null)
+                if (single != null && single.Epc == epc && data.AccessSpecID?.AccessSpecID == SingleSpecId)
                 {
-                    if (single.Epc == epc && data.AccessSpecID?.AccessSpecID == SingleSpecId && !single.Done.IsSet)
+                    if (!single.Done.IsSet)
                     {
                         single.Report = data;
                         single.Done.Set();
                     }
                     continue;
                 }
+                if (!_inventory)
+                    continue;
                 var tag = new TagData { TagID = epc, PC = (ushort)((epc.Length / 4) << 11), OpCode = ACCESS_OPERATION_CODE.ACCESS_OPERATION_NONE };
                 if (data.AccessCommandOpSpecResult?.FirstOrDefault() is PARAM_C1G2ReadOpSpecResult read)
                 {
@@ -261,7 +320,7 @@ namespace Symbol.RFID3
         /// </summary>
         public void Perform(object postFilter, TriggerInfo triggerInfo, AntennaInfo antennaInfo)
         {
-            _reader.Start(0, null, null);
+            _reader.StartInventory(null);
         }
     }
 
@@ -338,12 +397,12 @@ namespace Symbol.RFID3
             public void PerformSequence(object accessFilter, TriggerInfo triggerInfo, AntennaInfo antennaInfo)
             {
                 Operation read = _operations.FirstOrDefault(o => o.AccessOperationCode == ACCESS_OPERATION_CODE.ACCESS_OPERATION_READ);
-                _reader.Start(RFIDReader.SequenceSpecId, null, read == null ? null : Read(read.ReadAccessParams));
+                _reader.StartInventory(read == null ? null : Read(read.ReadAccessParams));
             }
 
             public void StopSequence()
             {
-                _reader.Stop();
+                _reader.StopInventory();
             }
         }
 
