@@ -69,7 +69,7 @@ namespace Symbol.RFID3
             Config.Antennas[1].SetConfig(new Antennas.Config { TransmitPowerIndex = (ushort)Math.Max(0, ReaderCapabilities.TransmitPowerLevelValues.Length - 1) });
 
             Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ROSPEC(new MSG_DELETE_ROSPEC { ROSpecID = 0 }, out e, _timeoutMs));
-            Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = 0 }, out e, _timeoutMs));
+            DeleteAccessSpec(0);
             _inventory = _sequenceSpec = false;
             var antennas = new UInt16Array();
             antennas.Add(1);
@@ -149,6 +149,13 @@ namespace Symbol.RFID3
             Request((out MSG_ERROR_MESSAGE e) => Client.DELETE_ACCESSSPEC(new MSG_DELETE_ACCESSSPEC { AccessSpecID = accessSpecId }, out e, _timeoutMs));
         }
 
+        private void RemoveSequenceSpec()
+        {
+            if (_sequenceSpec)
+                DeleteAccessSpec(SequenceSpecId);
+            _sequenceSpec = false;
+        }
+
         private void StartRoSpec()
         {
             Request((out MSG_ERROR_MESSAGE e) => Client.START_ROSPEC(new MSG_START_ROSPEC { ROSpecID = RoSpecId }, out e, _timeoutMs));
@@ -167,9 +174,7 @@ namespace Symbol.RFID3
         {
             lock (_state)
             {
-                if (_sequenceSpec)
-                    DeleteAccessSpec(SequenceSpecId);
-                _sequenceSpec = false;
+                RemoveSequenceSpec();
                 if (op != null)
                 {
                     AddAccessSpec(SequenceSpecId, null, op);
@@ -191,9 +196,7 @@ namespace Symbol.RFID3
                 _inventory = false;
                 if (_single == null)
                     StopRoSpec();
-                if (_sequenceSpec)
-                    DeleteAccessSpec(SequenceSpecId);
-                _sequenceSpec = false;
+                RemoveSequenceSpec();
             }
         }
 
