@@ -88,10 +88,10 @@ namespace ValbeVia.Tests
         [Fact]
         public void InventoryReportsDecodedTagsUntilStoppedAndCleared()
         {
-            Open(Reader.Pct100 + " 0005 0005 0001 003C 6003 8800", Reader.Other + " 1111");
+            Open(Reader.Pct100 + " 0005 0005 0001 003C 6003 8800", Reader.Other + " 1111", Reader.Pct200 + " 00C8 0005 0001 003C");
             var seen = new System.Collections.Concurrent.ConcurrentDictionary<string, Wrappers.TagInfoWrapper>();
             var twice = new TaskCompletionSource<bool>();
-            EventHandler<TagInfoEventArgs> handler = (s, e) => { seen[e.TagInfo.Epc] = e.TagInfo; if (e.TagInfo.ReadCount >= 2 && seen.Count == 2) twice.TrySetResult(true); };
+            EventHandler<TagInfoEventArgs> handler = (s, e) => { seen[e.TagInfo.Epc] = e.TagInfo; if (e.TagInfo.ReadCount >= 2 && seen.Count == 3) twice.TrySetResult(true); };
             _manager.TagInventoryUpdateEvent += handler;
             try
             {
@@ -114,6 +114,7 @@ namespace ValbeVia.Tests
             Assert.True(tag.IsLocating);
             Assert.Equal(60, tag.SensorSampleInterval);
             Assert.Equal(ProgramConstants.PrivevelTagType.UNKNOWN, seen[Reader.Other].TagType);
+            Assert.True(seen[Reader.Pct200].IsSensing);
 
             _manager.ClearTags();
             var again = new TaskCompletionSource<uint>();

@@ -1,5 +1,6 @@
 /*
- * LogManager writes entries at or above the set level to Privevel.log in the log directory.
+ * LogManager writes entries at or above the set level to Privevel.log in the log directory, and
+ * keeps the entries it could not write until the file opens again.
  */
 using System;
 using System.IO;
@@ -10,8 +11,21 @@ using Xunit;
 
 namespace ValbeVia.Tests
 {
+    [Collection("Reader")]
     public class LoggingTests
     {
+        private static string[] WaitForLine(string path, string text)
+        {
+            string[] lines = new string[0];
+            for (int i = 0; i < 50 && !lines.Any(l => l.Contains(text)); i++)
+            {
+                Thread.Sleep(100);
+                using (var stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
+                    lines = new StreamReader(stream).ReadToEnd().Split('\n');
+            }
+            return lines;
+        }
+
         [Fact]
         public void WritesEntriesAtOrAboveTheLevel()
         {
@@ -20,15 +34,11 @@ namespace ValbeVia.Tests
             manager.LogLevel = (int)LogLevel.Info;
             string mark = Guid.NewGuid().ToString("N");
             LogManager.GetCurrentLogger().Debug("debug {0}", mark);
+            LogManager.GetCurrentLogger().Info("braces {" + mark + "}");
             LogManager.GetCurrentLogger().Info("info {0}|x", mark);
 
-            string[] lines = new string[0];
-            for (int i = 0; i < 50 && !lines.Any(l => l.Contains("info " + mark)); i++)
-            {
-                Thread.Sleep(100);
-                using (var stream = new FileStream(manager.LogFileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
-                    lines = new StreamReader(stream).ReadToEnd().Split('\n');
-            }
+            string[] lines = WaitForLine(manager.LogFileName, "info " + mark);
+            Assert.Contains(lines, l => l.EndsWith("|braces {" + mark + "}"));
             string line = lines.Single(l => l.Contains("info " + mark));
             string[] fields = line.TrimEnd('\r').Split('|');
             Assert.Equal(5, fields.Length);
@@ -36,6 +46,37 @@ namespace ValbeVia.Tests
             Assert.Equal("INFO", fields[2]);
             Assert.Equal("info " + mark + "¦x", fields[4]);
             Assert.DoesNotContain(lines, l => l.Contains("debug " + mark));
+        }
+
+        [Fact]
+        public void WritesHeldEntriesOnceTheLockedOrDeniedFileOpensAgain()
+        {
+            var manager = LogManager.Instance;
+            var logger = LogManager.GetCurrentLogger();
+            manager.LogLevel = (int)LogLevel.Info;
+            string path = manager.LogFileName, mark = Guid.NewGuid().ToString("N");
+            logger.Info("open " + mark);
+            WaitForLine(path, "open " + mark);
+
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                logger.Info("locked " + mark);
+                Thread.Sleep(500);
+            }
+            File.Move(path, path + ".moved");
+            Directory.CreateDirectory(path);
+            logger.Info("denied " + mark);
+            Thread.Sleep(500);
+            Directory.Delete(path);
+            File.Move(path + ".moved", path);
+            logger.Info("after " + mark);
+
+            var entries = WaitForLine(path, "after " + mark).Where(l => !l.StartsWith(">")).ToList();
+            int locked = entries.FindIndex(l => l.Contains("locked " + mark)), denied = entries.FindIndex(l => l.Contains("denied " + mark));
+            int after = entries.FindIndex(l => l.Contains("after " + mark));
+            Assert.InRange(locked, 0, denied);
+            Assert.InRange(denied - locked, 1, 20);
+            Assert.InRange(after - denied, 1, 20);
         }
     }
 }

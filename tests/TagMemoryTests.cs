@@ -106,6 +106,12 @@ namespace ValbeVia.Tests
             Assert.Equal(memory.TagMemoryList.Select(r => r.WordNumber).Distinct().Count(), memory.TagMemoryList.Count);
             Assert.Equal("5-6", memory.TagMemoryList[5].WordNumber);
             Assert.Equal("1234", memory.TagMemoryList.Last().TranslatedValue);
+
+            var endsOnTwoWords = new PCT200Memory();
+            Assert.True(endsOnTwoWords.InitializeData(words.Take(7).ToList()));
+            Assert.Equal("5-6", endsOnTwoWords.TagMemoryList.Last().WordNumber);
+            Assert.True(endsOnTwoWords.InitializeData(words.Skip(7).ToList()));
+            Assert.Equal("1234", endsOnTwoWords.TagMemoryList.Last().TranslatedValue);
         }
 
         [Fact]
@@ -126,6 +132,7 @@ namespace ValbeVia.Tests
         [InlineData(0x0002, ProgramConstants.MemoryDataTypes.Flags_300, "RUN MODE")]
         [InlineData(0x0002, ProgramConstants.MemoryDataTypes.Flags_100, "LOCATING MODE")]
         [InlineData(0x1000, ProgramConstants.MemoryDataTypes.Humidity_100, "N/A")]
+        [InlineData(0xFFFF, ProgramConstants.MemoryDataTypes.Humidity_100, "N/A")]
         public void ConversionRules(int word, ProgramConstants.MemoryDataTypes type, string expected)
         {
             Assert.Equal(expected, MemoryConversion.TranslateValue((ushort)word, type));

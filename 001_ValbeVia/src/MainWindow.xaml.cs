@@ -1756,10 +1756,10 @@ namespace ValbeVia
                         string memoryBankDataString = readEvent.MemoryBankData;
 
                         // Sensor fields are decoded only when EPCContainsPCHeader is true and at
-                        // least six bytes of user data came back. Bytes 2-3 give the sensors, 4-5
+                        // least eight bytes of user data came back. Bytes 2-3 give the sensors, 4-5
                         // the sample interval and 6-7 the mode, each big-endian, so bytes 01 2C at
                         // 4-5 give 300.
-                        if (TagInfoWrapper.EPCContainsPCHeader(tagID) && memoryBankData.Length >= 6)
+                        if (TagInfoWrapper.EPCContainsPCHeader(tagID) && memoryBankData.Length >= 8)
                         {
                             ProgramConstants.PrivevelTagType tagType = TagInfoWrapper.GetTagTypeFromEPC(tagID);
 
@@ -1837,40 +1837,39 @@ namespace ValbeVia
 
                             listViewItem.SubItems[1].Text = "None";
 
-                            // Finds the bound row by EPC alone, so several internal entries for
-                            // one tag share one visible row.
-                            int listIndex = -1;
+                            // The row is replaced by a new wrapper carrying the summed read
+                            // count, not edited in place.
+                            var tagInfoWrap = new TagInfoWrapper(tagID, sensors, sampleInterval, mode, memoryBankDataString);
+                            tagInfoWrap.ReadCount = tagCount;
 
-                            foreach(TagInfoWrapper item in UITagInfoList)
+                            // The bound row is found on the UI thread, where the list changes, by
+                            // EPC alone, so several internal entries for one tag share one
+                            // visible row.
+                            this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                if (item.Epc == tagID)
+                                try
                                 {
-                                    listIndex = UITagInfoList.IndexOf(item);
-                                    break;
-                                }
-                            }
+                                    int listIndex = -1;
 
-                            if (listIndex != -1)
-                            {
-                                // The row is replaced by a new wrapper carrying the summed read
-                                // count, not edited in place.
-                                var tagInfoWrap = new TagInfoWrapper(tagID, sensors, sampleInterval, mode, memoryBankDataString);
-                                tagInfoWrap.ReadCount = tagCount;
+                                    foreach(TagInfoWrapper item in UITagInfoList)
+                                    {
+                                        if (item.Epc == tagID)
+                                        {
+                                            listIndex = UITagInfoList.IndexOf(item);
+                                            break;
+                                        }
+                                    }
 
-                                // The index is captured now and used later on the UI thread. If
-                                // the list changes in between, the exception is caught and logged.
-                                this.Dispatcher.BeginInvoke(new Action(() =>
-                                {
-                                    try
+                                    if (listIndex != -1)
                                     {
                                         UITagInfoList[listIndex] = tagInfoWrap;
                                     }
-                                    catch (Exception ex)
-                                    {
-                                        _logger.Exception(ex, "Exception updating UITagInfoList");
-                                    }
-                                }));
-                            }
+                                }
+                                catch (Exception ex)
+                                {
+                                    _logger.Exception(ex, "Exception updating UITagInfoList");
+                                }
+                            }));
                         }
                         else
                         {
@@ -1933,7 +1932,7 @@ namespace ValbeVia
         }
 
         /// <summary>
-        /// Any exception from the status handler is caught and discarded here, so it does not
+        /// Any exception from the status handler is caught and logged here, so it does not
         /// propagate into the RFID3 event callback.
         /// </summary>
         public void Motorolla_Events_StatusNotify(object sender, Symbol.RFID3.Events.StatusEventArgs statusEventArgs)
@@ -1942,9 +1941,9 @@ namespace ValbeVia
             {
                 Motorolla_UpdateStatus(statusEventArgs.StatusEventData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                _logger.Exception(ex, "Exception draining the buffered tags");
             }
         }
 
@@ -2662,7 +2661,7 @@ namespace ValbeVia
                         // PCT300 decodes only sensors and interval and leaves mode at 0. Other
                         // types keep NONE and 0.
                         if ((TagInfoWrapper.GetTagTypeFromEPC(tagID) == ProgramConstants.PrivevelTagType.PCT100 ||
-                            TagInfoWrapper.GetTagTypeFromEPC(tagID) == ProgramConstants.PrivevelTagType.PCT200) && memoryBankArray.Length >= 6)
+                            TagInfoWrapper.GetTagTypeFromEPC(tagID) == ProgramConstants.PrivevelTagType.PCT200) && memoryBankArray.Length >= 8)
                         {
                             sensors = (ProgramConstants.TagSensors)((memoryBankArray[2] << 8) + memoryBankArray[3]);
                             sampleInterval = (UInt16)((memoryBankArray[4] << 8) + memoryBankArray[5]);
@@ -2722,7 +2721,7 @@ namespace ValbeVia
                     byte[] memoryBankArray = StringToByteArray(memoryBankData);
                     // New rows use the PC-header test, as on the RFID3 path, rather than a
                     // tag-type test.
-                    if (TagInfoWrapper.EPCContainsPCHeader(tagID) && memoryBankArray.Length >= 6)
+                    if (TagInfoWrapper.EPCContainsPCHeader(tagID) && memoryBankArray.Length >= 8)
                     {
                         sensors = (ProgramConstants.TagSensors)((memoryBankArray[2] << 8) + memoryBankArray[3]);
                         sampleInterval = (UInt16)((memoryBankArray[4] << 8) + memoryBankArray[5]);

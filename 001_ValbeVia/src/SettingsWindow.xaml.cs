@@ -211,6 +211,11 @@ namespace ValbeVia
               Properties.Settings.Default[setting.Name] = (String)setting.Value;
             }
           }
+          else
+          {
+            wf.MessageBox.Show("One of your settings is not correctly formatted!");
+            return;
+          }
         }
         catch (Exception ex)
         {

@@ -4,7 +4,8 @@
  * success status or the error a reader gives for an unknown ID, and while a ROSpec runs it sends
  * an RO_ACCESS_REPORT for each tag it sees every round, with the results of the first enabled
  * AccessSpec of that ROSpec whose target matches the tag: a C1G2Read returns words of the tag's
- * memory, a C1G2Write changes them. An AISpec with a duration ends the ROSpec with an AISpec event.
+ * memory, a C1G2Write changes them. An AccessSpec with an operation-count stop trigger is deleted
+ * once it has run that many times. An AISpec with a duration ends the ROSpec with an AISpec event.
  */
 using System;
 using System.Collections.Generic;
@@ -45,6 +46,7 @@ namespace ReaderStandIn
         private readonly List<PARAM_ROSpec> _roSpecs = new List<PARAM_ROSpec>();
         private readonly List<PARAM_AccessSpec> _accessSpecs = new List<PARAM_AccessSpec>();
         private readonly Dictionary<uint, DateTime> _started = new Dictionary<uint, DateTime>();
+        private readonly Dictionary<PARAM_AccessSpec, int> _runs = new Dictionary<PARAM_AccessSpec, int>();
         private MSG_GET_READER_CONFIG_RESPONSE _config = DefaultConfig();
         private NetworkStream _client;
         private volatile bool _disposed;
@@ -406,6 +408,17 @@ namespace ReaderStandIn
                     report.AccessCommandOpSpecResult.Add(Read(tag, read));
                 else if (op is PARAM_C1G2Write write)
                     report.AccessCommandOpSpecResult.Add(Write(tag, write));
+            }
+            PARAM_AccessSpecStopTrigger trigger = access.AccessSpecStopTrigger;
+            if (trigger?.AccessSpecStopTrigger == ENUM_AccessSpecStopTriggerType.Operation_Count)
+            {
+                _runs.TryGetValue(access, out int runs);
+                _runs[access] = ++runs;
+                if (runs >= trigger.OperationCountValue)
+                {
+                    _accessSpecs.Remove(access);
+                    _runs.Remove(access);
+                }
             }
             return report;
         }

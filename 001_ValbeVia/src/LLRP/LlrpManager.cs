@@ -79,7 +79,7 @@ namespace ValbeVia.LLRP
         private readonly LLRPClient _reader = new LLRPClient();
         /// <summary>
         /// Counts failed op results since the current read or write began. It is reset by
-        /// ReadTagMemory, SetFlags and the two event raisers, and compared against READ_MAX or
+        /// ReadTagMemory, the three writes and the two event raisers, and compared against READ_MAX or
         /// WRITE_MAX in the handlers.
         /// </summary>
         private int      _errorCounter;
@@ -727,8 +727,7 @@ namespace ValbeVia.LLRP
         }
 
         /// <summary>
-        /// Writes the current UTC time in Unix seconds to the tag with this EPC. It does not reset
-        /// _errorCounter here; the last SetTagMemoryReadEvent or SetTagWriteEvent left it at 0.
+        /// Writes the current UTC time in Unix seconds to the tag with this EPC.
         /// </summary>
         internal void WriteTagStartTime(Action<bool, string> callback, string epc)
         {
@@ -743,6 +742,7 @@ namespace ValbeVia.LLRP
                     Delete_AccessSpec(AccessSpecOperation.All);
                     Add_AccessSpec_WriteStartTime(epc);
                     Enable_AccessSpec(AccessSpecOperation.WriteTagStartTime);
+                    _errorCounter = 0;
                     _operationComplete = false;
                     Start_RoSpec(RoSpecOperation.WriteTagStartTime);
 
@@ -773,6 +773,7 @@ namespace ValbeVia.LLRP
                     Delete_AccessSpec(AccessSpecOperation.All);
                     Add_AccessSpec_WriteSensorInterval(epc, sensorSampleInterval );
                     Enable_AccessSpec(AccessSpecOperation.WriteSensorInterval);
+                    _errorCounter = 0;
                     _operationComplete = false;
                     Start_RoSpec(RoSpecOperation.WriteSensorInterval);
 
@@ -1297,8 +1298,9 @@ namespace ValbeVia.LLRP
 
             addAccMsg.AccessSpec.AccessSpecStopTrigger = new PARAM_AccessSpecStopTrigger();
             addAccMsg.AccessSpec.AccessSpecStopTrigger.AccessSpecStopTrigger = ENUM_AccessSpecStopTriggerType.Operation_Count;
-            // The reader retires the spec after five operations, whatever their result.
-            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = 5;
+            // The reader retires the spec after WRITE_MAX + 1 operations, whatever their result, so
+            // the failure that ends the write in the handler still arrives.
+            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = WRITE_MAX + 1;
 
             addAccMsg.AccessSpec.AccessCommand = new PARAM_AccessCommand();
             addAccMsg.AccessSpec.AccessCommand.AirProtocolTagSpec = new UNION_AirProtocolTagSpec();
@@ -1334,7 +1336,7 @@ namespace ValbeVia.LLRP
         /// <summary>
         /// Builds a write of the current UTC time, in seconds since the Unix epoch, to user words 5
         /// and 6 of the tag with this EPC, bound to the WriteTagStartTime ROSpec with the same
-        /// five-operation stop trigger.
+        /// operation-count stop trigger.
         /// </summary>
         private void Add_AccessSpec_WriteStartTime(string epc)
         {
@@ -1355,7 +1357,7 @@ namespace ValbeVia.LLRP
 
             addAccMsg.AccessSpec.AccessSpecStopTrigger = new PARAM_AccessSpecStopTrigger();
             addAccMsg.AccessSpec.AccessSpecStopTrigger.AccessSpecStopTrigger = ENUM_AccessSpecStopTriggerType.Operation_Count;
-            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = 5;
+            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = WRITE_MAX + 1;
 
             addAccMsg.AccessSpec.AccessCommand = new PARAM_AccessCommand();
             addAccMsg.AccessSpec.AccessCommand.AirProtocolTagSpec = new UNION_AirProtocolTagSpec();
@@ -1382,7 +1384,7 @@ namespace ValbeVia.LLRP
 
         /// <summary>
         /// Builds a one-word write of the sample interval to user word 3 of the tag with this EPC,
-        /// bound to the WriteSensorInterval ROSpec with the same five-operation stop trigger.
+        /// bound to the WriteSensorInterval ROSpec with the same operation-count stop trigger.
         /// </summary>
         private void Add_AccessSpec_WriteSensorInterval(string epc, ushort sensorSampleInterval)
         {
@@ -1399,7 +1401,7 @@ namespace ValbeVia.LLRP
 
             addAccMsg.AccessSpec.AccessSpecStopTrigger = new PARAM_AccessSpecStopTrigger();
             addAccMsg.AccessSpec.AccessSpecStopTrigger.AccessSpecStopTrigger = ENUM_AccessSpecStopTriggerType.Operation_Count;
-            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = 5;
+            addAccMsg.AccessSpec.AccessSpecStopTrigger.OperationCountValue = WRITE_MAX + 1;
 
             addAccMsg.AccessSpec.AccessCommand = new PARAM_AccessCommand();
             addAccMsg.AccessSpec.AccessCommand.AirProtocolTagSpec = new UNION_AirProtocolTagSpec();

@@ -198,8 +198,7 @@ namespace ValbeVia.Logging
          catch (Exception ex)
          {
             // This catch sits outside the loop, so any exception that reaches it ends the writer
-            // thread. That includes an UnauthorizedAccessException rethrown by WriteActiveLogs. No
-            // queued entry is written to the file after that.
+            // thread. No queued entry is written to the file after that.
             _logger.Exception(ex, "Exception caught in LogManager WriteThread");
          }
       }
@@ -239,16 +238,20 @@ namespace ValbeVia.Logging
                }
             }
          }
-         catch (UnauthorizedAccessException)
+         catch (UnauthorizedAccessException ex)
          {
-            // Pass this upward to the caller so that it can size up the situation differently.
-            throw;
+            // Access denied is reported like any other error below, so the thread lives on and
+            // writes the queue once the file can be opened.
+            _logger.Exception(ex, "LogManager was denied access to the log file. Message queue count = {0}.", _logQueue.Count);
+            _logMessagePending.Reset();
          }
          catch (Exception ex)
          {
-            // This error goes back through the same queue and sets the event again, with the count
-            // showing how many entries were still waiting.
+            // This error goes back through the same queue, with the count showing how many entries
+            // were still waiting. The signal its entry set is cleared, so the next attempt waits
+            // for the next entry instead of retrying at once.
             _logger.Exception(ex, "LogManager encountered an error when writing to the log file. Message queue count = {0}.", _logQueue.Count);
+            _logMessagePending.Reset();
          }
          finally
          {
@@ -282,9 +285,9 @@ namespace ValbeVia.Logging
 
          private void Write(LogLevel level, Exception exception, string format, params object[] args)
          {
-            // Formatting is skipped only when args is null. Otherwise the format string goes
-            // through string.Format.
-            var message = args == null ? format : string.Format(format, args);
+            // Formatting is skipped when there are no args, so a plain message may hold braces.
+            // Otherwise the format string goes through string.Format.
+            var message = args == null || args.Length == 0 ? format : string.Format(format, args);
 
             // Encode the bar separator if the client almost certainly uses a different character.
             message = message.Replace('|', '¦');
@@ -297,7 +300,7 @@ namespace ValbeVia.Logging
             if (exception != null)
             {
                logEntry += string.Format(" (Exception={0})", exception.Message.Replace('|', '¦'));
-               logEntry += exception.StackTrace.Replace('|', '¦');
+               logEntry += exception.StackTrace?.Replace('|', '¦');
             }
 
             // Encode the end-of-record character sequence if the user uses data that has them embedded.

@@ -246,12 +246,10 @@ namespace ValbeVia.TagMemory
                     strArrangeTime += wakeupDur.ToString("%h") + "h ";
                 if (wakeupDur.Minutes > 0)
                     strArrangeTime += wakeupDur.ToString("%m") + "m ";
-                if (wakeupDur.Seconds > 0)
-                    strArrangeTime += wakeupDur.ToString("%s");
-
                 // The %f specifier prints only the tenths digit, so 200 ms shows as ".2s"; zero
-                // milliseconds simply ends the text with "s".
-                strArrangeTime += (wakeupDur.Milliseconds > 0 ? "." + wakeupDur.ToString("%f") + "s" : "s");
+                // milliseconds simply ends the seconds with "s". Whole minutes show no seconds.
+                if (wakeupDur.Seconds > 0 || wakeupDur.Milliseconds > 0)
+                    strArrangeTime += wakeupDur.ToString("%s") + (wakeupDur.Milliseconds > 0 ? "." + wakeupDur.ToString("%f") + "s" : "s");
 
                 retVal = strArrangeTime.TrimEnd(new Char[] { ' ' });
             }
@@ -425,8 +423,8 @@ namespace ValbeVia.TagMemory
             const ushort MPS_HUMID_MASK = 0x0fff;  // operation set defined in MPS-60001
             
             // Only the low 12 bits carry humidity, so the top nibble is dropped before the checks,
-            // e.g. 0x8800 becomes 0x0800.
-            dataWord = (UInt16)(dataWord & MPS_HUMID_MASK);
+            // e.g. 0x8800 becomes 0x0800. The all-ones no-reading word is kept whole for the check.
+            dataWord = (UInt16)(dataWord == 0xFFFF ? dataWord : dataWord & MPS_HUMID_MASK);
 
             if (dataWord == 0xFFFF | dataWord == 0x0000)
             {

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using static ValbeVia.ProgramConstants;
 using static ValbeVia.TagMemory.MemoryConversion;
@@ -124,12 +125,12 @@ namespace ValbeVia.TagMemory
         {
             try
             {
-                // Word index at which this call's data begins: one past the word number of the
-                // last recorded row, or 0 on the first call. The caller must therefore pass data
-                // whose first element is that word; after rows up to word 19, for example, data[0]
-                // is taken as word 20.
+                // Word index at which this call's data begins: one past the last word of the last
+                // recorded row (the second word of a ranged row such as "5-6"), or 0 on the first
+                // call. The caller must therefore pass data whose first element is that word; after
+                // rows up to word 19, for example, data[0] is taken as word 20.
                 int numOfIterations = _memoryWrapper.Count > 0
-                    ? Convert.ToInt32(_memoryWrapper[_memoryWrapper.Count - 1].WordNumber) + 1
+                    ? Convert.ToInt32(_memoryWrapper[_memoryWrapper.Count - 1].WordNumber.Split('-').Last()) + 1
                     : 0;
 
                 // Once a row for word 79 exists, every word is decoded and the call changes

@@ -16,8 +16,8 @@ namespace ValbeVia.Wrappers
     {
         private string _epcNumber;
         /// <summary>
-        /// Read by IsTagSensing and by the old-100 branch of IsTagLocating; only the copy
-        /// constructor assigns it, while TagType works from the EPC instead.
+        /// Read by IsTagSensing and by the old-100 branch of IsTagLocating; the main constructor
+        /// sets it from the EPC and the copy constructor copies it.
         /// </summary>
         private ProgramConstants.PrivevelTagType _tagType;  
         private ProgramConstants.TagSensors _enabledSensors;  
@@ -37,6 +37,7 @@ namespace ValbeVia.Wrappers
             // TagType, which comes from the EPC; in the other order the flags would be judged
             // against an UNKNOWN type.
             this.Epc = epc;
+            this._tagType = GetTagTypeFromEPC(epc);
             this.EnabledSensors = tagSensors;
             this.Flags = flags;
             // Written to the field directly, so the first read counts as 1 without a ReadCount
@@ -72,7 +73,7 @@ namespace ValbeVia.Wrappers
             {
                 if (_epcNumber == value) return;
                 _epcNumber = value;
-                RaisePropertyChanged("EPC");
+                RaisePropertyChanged("Epc");
             }
         }
         

@@ -338,9 +338,12 @@ namespace Impinj.OctaneSdk.Internals
             // Decode the first 4 hexadecimal digits so we can construct a tag filter to
             // match the Protocol Control (PC) bits for the desired type code
             string strHexTypeCode = targetTag.Substring(0, 4);
-            // Convert.ToUInt16 throws FormatException if any of the first four characters is a
-            // wildcard or another non-hex character.
-            UInt16 typeCode = System.Convert.ToUInt16(strHexTypeCode, 16);
+            // A wild nybble is read as 0, and the first filter compares only the type-code bits
+            // before the first one, so "3x3x..." matches on the four bits of the leading 3.
+            // Convert.ToUInt16 throws FormatException for any other non-hex character.
+            int firstWild = strHexTypeCode.IndexOfAny(new[] { 'x', 'X' });
+            wildcard = 0 <= firstWild;
+            UInt16 typeCode = System.Convert.ToUInt16(strHexTypeCode.Replace('x', '0').Replace('X', '0'), 16);
 
             // Keep the top 5 bits of the PC word, moved into the low byte.
             typeCode = (UInt16)((typeCode & 0xF800) >> 8);
@@ -352,7 +355,7 @@ namespace Impinj.OctaneSdk.Internals
             // 0x30, mask "30". The first 5 bits of 0x30 are 00110, the same as the top 5 bits of
             // 0x30F9.
             settings.Filters.TagFilter1.BitPointer = 16;
-            settings.Filters.TagFilter1.BitCount = 5;
+            settings.Filters.TagFilter1.BitCount = wildcard ? Math.Min(5, firstWild * 4) : 5;
             settings.Filters.TagFilter1.TagMask = string.Format("{0:x2}", typeCode);
             settings.Filters.TagFilter1.FilterOp = TagFilterOp.Match;
             settings.Filters.Mode = TagFilterMode.OnlyFilter1;
@@ -446,8 +449,8 @@ namespace Impinj.OctaneSdk.Internals
                 }
                 else
                 {
-                    // No 'x' after the type code counts as a specific tag, however few digits were
-                    // given.
+                    // No 'x' anywhere in the string counts as a specific tag, however few digits
+                    // were given.
                     targetTagType = TargetTagType.SpecificTag;
                 }
             }

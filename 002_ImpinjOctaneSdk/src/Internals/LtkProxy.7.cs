@@ -795,9 +795,9 @@ public partial class LtkProxy
                  in rawMessageHandlers)
         {
             Type type = handler.Key;
-            // Raw handlers run for every message type before the typed handlers below, including
-            // types those handlers ignore.
-            if (msg.GetType().IsAssignableFrom(type))
+            // Raw handlers run for every message of their type or a type derived from it, before
+            // the typed handlers below, including types those handlers ignore.
+            if (type.IsAssignableFrom(msg.GetType()))
             { 
                 EventHandler<RawMessageHandler> eventHandler = handler.Value;
                 if (null != eventHandler)

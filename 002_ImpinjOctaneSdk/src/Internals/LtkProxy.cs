@@ -35,7 +35,7 @@ namespace Impinj.OctaneSdk.Internals
                 log.ReaderIdentity = Reader.ReaderIdentity;
                 log.Timestamp = DateTime.Now;
                 log.Level = level;
-                log.Origin = LogOrigin.OctaneSdkLibrary;
+                log.Origin = origin;
                 // String.Format throws FormatException if the format refers to more arguments than
                 // are supplied.
                 log.Message = String.Format(format, args);

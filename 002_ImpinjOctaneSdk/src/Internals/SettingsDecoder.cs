@@ -423,9 +423,9 @@ namespace Impinj.OctaneSdk.Internals
 				}
 			settings.SearchMode = search;
 
-			// Channel indexes are converted to MHz only in Auto_Select mode. They are appended to
-			// whatever list the factory settings already hold.
-			if ( ENUM_ImpinjFixedFrequencyMode.Auto_Select == ffl.FixedFrequencyMode )
+			// Channel indexes are converted to MHz only in Channel_List mode, where the reader
+			// transmits on them. They are appended to whatever list the factory settings already hold.
+			if ( ENUM_ImpinjFixedFrequencyMode.Channel_List == ffl.FixedFrequencyMode )
 				{
 				List<UInt16> list = ffl.ChannelList.data;
 				for ( lli = 0; lli < list.Count; lli++ )
