@@ -127,6 +127,7 @@ namespace ValbeVia.Tests
         [InlineData(0x0400, ProgramConstants.MemoryDataTypes.AdcReadTemp, "N/A")]
         [InlineData(1000, ProgramConstants.MemoryDataTypes.Light_200, "0.00 Lux")]
         [InlineData(0, ProgramConstants.MemoryDataTypes.WakeupDuration, "(0) Invalid")]
+        [InlineData(19, ProgramConstants.MemoryDataTypes.WakeupDuration, "(19) 4m 50.7s")]
         [InlineData(5, ProgramConstants.MemoryDataTypes.ProductID, "UNKNOWN")]
         [InlineData(0x000F, ProgramConstants.MemoryDataTypes.Flags_200, "START, ERASE, LOCATE, UPDATE")]
         [InlineData(0x0002, ProgramConstants.MemoryDataTypes.Flags_300, "RUN MODE")]

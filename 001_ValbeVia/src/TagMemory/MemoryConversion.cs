@@ -239,8 +239,9 @@ namespace ValbeVia.TagMemory
 
                 double arrangeTime = dataWord * unitsOfDefTimeSpan;
                 // The fractional seconds become milliseconds: 4 units give 61.2 s, so 61 whole
-                // seconds and 200 ms, which TimeSpan normalises to 1 minute 1.2 seconds.
-                TimeSpan wakeupDur = new TimeSpan(0, 0, 0, (int)arrangeTime, (int)(arrangeTime % 1 * 1000));
+                // seconds and 200 ms, which TimeSpan normalises to 1 minute 1.2 seconds. They are
+                // rounded, since the product can fall just short, as 290.6999... s for 19 units.
+                TimeSpan wakeupDur = new TimeSpan(0, 0, 0, (int)arrangeTime, (int)Math.Round(arrangeTime % 1 * 1000));
 
                 if (wakeupDur.Hours > 0)
                     strArrangeTime += wakeupDur.ToString("%h") + "h ";
