@@ -63,12 +63,18 @@ namespace ValbeVia.Tests
                 logger.Info("locked " + mark);
                 Thread.Sleep(500);
             }
-            File.Move(path, path + ".moved");
+            File.Move(path, path + "." + mark);
             Directory.CreateDirectory(path);
-            logger.Info("denied " + mark);
-            Thread.Sleep(500);
-            Directory.Delete(path);
-            File.Move(path + ".moved", path);
+            try
+            {
+                logger.Info("denied " + mark);
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                Directory.Delete(path);
+                File.Move(path + "." + mark, path);
+            }
             logger.Info("after " + mark);
 
             var entries = WaitForLine(path, "after " + mark).Where(l => !l.StartsWith(">")).ToList();
