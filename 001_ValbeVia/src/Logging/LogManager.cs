@@ -238,18 +238,12 @@ namespace ValbeVia.Logging
                }
             }
          }
-         catch (UnauthorizedAccessException ex)
-         {
-            // Access denied is reported like any other error below, so the thread lives on and
-            // writes the queue once the file can be opened.
-            _logger.Exception(ex, "LogManager was denied access to the log file. Message queue count = {0}.", _logQueue.Count);
-            _logMessagePending.Reset();
-         }
          catch (Exception ex)
          {
-            // This error goes back through the same queue, with the count showing how many entries
-            // were still waiting. The signal its entry set is cleared, so the next attempt waits
-            // for the next entry instead of retrying at once.
+            // This error, access denied included, goes back through the same queue, with the count
+            // showing how many entries were still waiting, and the thread lives on. The signal its
+            // entry set is cleared, so the next attempt waits for the next entry instead of
+            // retrying at once.
             _logger.Exception(ex, "LogManager encountered an error when writing to the log file. Message queue count = {0}.", _logQueue.Count);
             _logMessagePending.Reset();
          }
