@@ -578,7 +578,7 @@ namespace ValbeVia
 
             // Only the read delegate is created. The RFID3 read and status events call the handler
             // methods directly.
-            Motorola_UpdateReadHandler = new MotorolaUpdateRead(Motorolla_UpdateRead);
+            Motorola_UpdateReadHandler = new MotorolaUpdateRead(Motorola_UpdateRead);
             Motorola_IsConnected = false;
 
             // The state shared by the RFID3 and Octane back ends must exist before any connection
@@ -925,7 +925,7 @@ namespace ValbeVia
 
                     // Offset and count of zero are passed to the manager. Its callback re-enables
                     // Open, and the decoded memory arrives through TagMemoryReadEvent.
-                    LLRP.LlrpManager.Instance.ReadTagMemory(tagInfo.Epc, tagInfo.TagType, 0, 0, LLRP_SetFlags_Callback);
+                    LLRP.LlrpManager.Instance.ReadTagMemory(tagInfo.Epc, tagInfo.TagType, 0, 0, LLRP_Command_Callback);
                     break;
 
                 default:
@@ -938,7 +938,7 @@ namespace ValbeVia
                         // PCT200 tags are re-read for 80 words of user memory. Only the RFID3 back
                         // end returns data here; the others show a message and return an empty
                         // string.
-                        tagInfo.Data = ReadSpecificTag(tagInfo.Epc, 80);
+                        tagInfo.Data = ReadSpecificTag(tagInfo.Epc, (int)PrivevelTagTypeReadCounts.PCT200);
                     }
 
                     // Strips the spaces and takes four hex digits per 16-bit word. A trailing
@@ -1711,14 +1711,14 @@ namespace ValbeVia
         /// tags buffered on the reader. The read handler does not use the event data, so passing
         /// null is enough.
         /// </summary>
-        private void Motorolla_UpdateStatus(Symbol.RFID3.Events.StatusEventData eventData)
+        private void Motorola_UpdateStatus(Symbol.RFID3.Events.StatusEventData eventData)
         {
             switch (eventData.StatusEventType)
             {
                 case Symbol.RFID3.Events.STATUS_EVENT_TYPE.BUFFER_FULL_WARNING_EVENT:
                 case Symbol.RFID3.Events.STATUS_EVENT_TYPE.BUFFER_FULL_EVENT:
                     // drain the tags buffered on the reader
-                    Motorolla_UpdateRead(null);
+                    Motorola_UpdateRead(null);
                     break;
 
                 default:
@@ -1731,7 +1731,7 @@ namespace ValbeVia
         /// UITagInfoList. Runs on the RFID3 event thread, so it changes the bound list only through
         /// Dispatcher.BeginInvoke.
         /// </summary>
-        private void Motorolla_UpdateRead(Symbol.RFID3.Events.ReadEventData eventData)
+        private void Motorola_UpdateRead(Symbol.RFID3.Events.ReadEventData eventData)
         {
             Symbol.RFID3.TagData[] tagData = Motorola_ReaderAPI.Actions.GetReadTags(1000);
 
@@ -1935,11 +1935,11 @@ namespace ValbeVia
         /// Any exception from the status handler is caught and logged here, so it does not
         /// propagate into the RFID3 event callback.
         /// </summary>
-        public void Motorolla_Events_StatusNotify(object sender, Symbol.RFID3.Events.StatusEventArgs statusEventArgs)
+        public void Motorola_Events_StatusNotify(object sender, Symbol.RFID3.Events.StatusEventArgs statusEventArgs)
         {
             try
             {
-                Motorolla_UpdateStatus(statusEventArgs.StatusEventData);
+                Motorola_UpdateStatus(statusEventArgs.StatusEventData);
             }
             catch (Exception ex)
             {
@@ -1950,11 +1950,11 @@ namespace ValbeVia
         /// <summary>
         /// Exceptions from the read handler are logged and not rethrown.
         /// </summary>
-        private void Motorolla_Events_ReadNotify(object sender, Symbol.RFID3.Events.ReadEventArgs readEventArgs)
+        private void Motorola_Events_ReadNotify(object sender, Symbol.RFID3.Events.ReadEventArgs readEventArgs)
         {
             try
             {
-                Motorolla_UpdateRead(readEventArgs.ReadEventData);
+                Motorola_UpdateRead(readEventArgs.ReadEventData);
             }
             catch (Exception ex)
             {
@@ -1985,9 +1985,9 @@ namespace ValbeVia
         private void Motorola_SetupEventsAndSettings()
         {
             // Subscribe for reader events.
-            Motorola_ReaderAPI.Events.ReadNotify += new Symbol.RFID3.Events.ReadNotifyHandler(Motorolla_Events_ReadNotify);
+            Motorola_ReaderAPI.Events.ReadNotify += new Symbol.RFID3.Events.ReadNotifyHandler(Motorola_Events_ReadNotify);
             Motorola_ReaderAPI.Events.AttachTagDataWithReadEvent = false;
-            Motorola_ReaderAPI.Events.StatusNotify += new Symbol.RFID3.Events.StatusNotifyHandler(Motorolla_Events_StatusNotify);
+            Motorola_ReaderAPI.Events.StatusNotify += new Symbol.RFID3.Events.StatusNotifyHandler(Motorola_Events_StatusNotify);
             Motorola_ReaderAPI.Events.NotifyGPIEvent = true;
             Motorola_ReaderAPI.Events.NotifyAntennaEvent = true;
             Motorola_ReaderAPI.Events.NotifyReaderDisconnectEvent = true;
@@ -2103,9 +2103,9 @@ namespace ValbeVia
                 triggerInfo.TagEventReportInfo.ReportNewTagEvent = TAG_EVENT_REPORT_TRIGGER.MODERATED;
                 triggerInfo.TagEventReportInfo.ReportTagBackToVisibilityEvent = TAG_EVENT_REPORT_TRIGGER.MODERATED;
                 triggerInfo.TagEventReportInfo.ReportTagInvisibleEvent = TAG_EVENT_REPORT_TRIGGER.MODERATED;
-                triggerInfo.TagEventReportInfo.NewTagEventModeratedTimeoutMilliseconds = (ushort)500;
-                triggerInfo.TagEventReportInfo.TagBackToVisibilityModeratedTimeoutMilliseconds = (ushort)500;
-                triggerInfo.TagEventReportInfo.TagInvisibleEventModeratedTimeoutMilliseconds = (ushort)500;
+                triggerInfo.TagEventReportInfo.NewTagEventModeratedTimeoutMilliseconds = 500;
+                triggerInfo.TagEventReportInfo.TagBackToVisibilityModeratedTimeoutMilliseconds = 500;
+                triggerInfo.TagEventReportInfo.TagInvisibleEventModeratedTimeoutMilliseconds = 500;
                 
                 // The access sequence set up on connect makes this branch the usual one; a plain
                 // inventory runs only when the sequence is empty.
@@ -2283,7 +2283,7 @@ namespace ValbeVia
                 // box, which can only be read there.
                 Action method = delegate
                 {
-                    Motorola_ReaderAPI = new RFIDReader(TextBoxIpAddress.Text, (uint)5084, (uint)0);
+                    Motorola_ReaderAPI = new RFIDReader(TextBoxIpAddress.Text, 5084, 0);
                 };
 
                 Dispatcher.Invoke(method);
@@ -2424,7 +2424,7 @@ namespace ValbeVia
 
                     if (m_SelectedTagID != string.Empty)
                     {
-                        for (int WRITE_RETRY_COUNT = 0; WRITE_RETRY_COUNT <= writeRetryCount; WRITE_RETRY_COUNT++)
+                        for (int attempt = 0; attempt <= writeRetryCount; attempt++)
                         {
                             try
                             {
@@ -2436,11 +2436,11 @@ namespace ValbeVia
                                 // On the last attempt the exception is rethrown. RFID3 operation
                                 // and usage errors are copied into the result below; any other
                                 // exception type ends the worker with Error set.
-                                if (WRITE_RETRY_COUNT == writeRetryCount)
+                                if (attempt == writeRetryCount)
                                 {
                                     throw;
                                 }
-                                System.Diagnostics.Debug.WriteLine("Try-" + (WRITE_RETRY_COUNT + 1).ToString() + " Failed ..." + ex.Message);
+                                System.Diagnostics.Debug.WriteLine("Try-" + (attempt + 1).ToString() + " Failed ..." + ex.Message);
                             }
                         }
                     }
@@ -2809,11 +2809,11 @@ namespace ValbeVia
             // times. It reads 32 words of user memory from word 0.
             tagOpSeq.ExecutionCount = 0;
 
-            TagReadOp writeOp = new TagReadOp();
-            writeOp.MemoryBank = MemoryBank.User;
-            writeOp.WordCount = 32;
-            writeOp.WordPointer = 0;
-            tagOpSeq.Ops.Add(writeOp);
+            TagReadOp readOp = new TagReadOp();
+            readOp.MemoryBank = MemoryBank.User;
+            readOp.WordCount = 32;
+            readOp.WordPointer = 0;
+            tagOpSeq.Ops.Add(readOp);
 
             // Bit pointer 32 skips the CRC and PC words at the start of the EPC bank, so the
             // target is compared from the EPC itself. Here Data is null.
@@ -3217,7 +3217,7 @@ namespace ValbeVia
                     _isErasingMemory = false;
 
                     AppendMessageToStatusBox("Setting " + e.EPC + " time");
-                    LLRP.LlrpManager.Instance.WriteTagStartTime(LLRP_SetFlags_Callback, e.EPC);
+                    LLRP.LlrpManager.Instance.WriteTagStartTime(LLRP_Command_Callback, e.EPC);
                 }
             }));
         }
@@ -3240,35 +3240,35 @@ namespace ValbeVia
             if (aiSpecEvent == null || aiSpecEvent.EventType != ENUM_AISpecEventType.End_Of_AISpec)
                 return;
 
-            string timeout = string.Empty;
+            string operation = string.Empty;
 
             // Maps the ROSpec IDs listed here to the operation named in the log. An AISpec end for
             // any other ID logs nothing.
             switch (aiSpecEvent.ROSpecID)
             {
-                case 456:
-                    timeout = "Write Flags";
+                case (uint)LLRP.LlrpManager.RoSpecOperation.WriteTagFlags:
+                    operation = "Write Flags";
                     break;
 
-                case 789:
-                    timeout = "Read Memory";
+                case (uint)LLRP.LlrpManager.RoSpecOperation.ReadTagMemory:
+                    operation = "Read Memory";
                     break;
 
-                case 963:
-                    timeout = "Write Start Time";
+                case (uint)LLRP.LlrpManager.RoSpecOperation.WriteTagStartTime:
+                    operation = "Write Start Time";
                     break;
 
-                case 852:
-                    timeout = "Write Sensor Interval";
+                case (uint)LLRP.LlrpManager.RoSpecOperation.WriteSensorInterval:
+                    operation = "Write Sensor Interval";
                     break;
 
                 default:
                     break;
             }
 
-            if (!string.IsNullOrEmpty(timeout))
+            if (!string.IsNullOrEmpty(operation))
             {
-                AppendMessageToStatusBox(timeout + " Timeout");
+                AppendMessageToStatusBox(operation + " Timeout");
             }
 
 
@@ -3317,13 +3317,13 @@ namespace ValbeVia
         #region Inventory
         /// <summary>
         /// ReadTags only sends the request, so true means it was sent without an exception. The
-        /// outcome arrives later through LLRP_SetFlags_Callback.
+        /// outcome arrives later through LLRP_Command_Callback.
         /// </summary>
         private bool LLRP_ReadInInventory()
         {
             try
             {
-                LLRP.LlrpManager.Instance.ReadTags(LLRP_SetFlags_Callback);
+                LLRP.LlrpManager.Instance.ReadTags(LLRP_Command_Callback);
                 return true;
             }
             catch (Exception ex)
@@ -3341,7 +3341,7 @@ namespace ValbeVia
         {
             try
             {
-                LLRP.LlrpManager.Instance.StopRoSpec(LLRP_SetFlags_Callback, LLRP.LlrpManager.RoSpecOperation.All);
+                LLRP.LlrpManager.Instance.StopRoSpec(LLRP_Command_Callback, LLRP.LlrpManager.RoSpecOperation.All);
                 return true;
             }
             catch (Exception ex)
@@ -3360,7 +3360,7 @@ namespace ValbeVia
         {
             try
             {
-                LLRP.LlrpManager.Instance.SetFlags(LLRP_SetFlags_Callback, tagInfo.Epc, tagInfo.TagType, flag, flagBits);
+                LLRP.LlrpManager.Instance.SetFlags(LLRP_Command_Callback, tagInfo.Epc, tagInfo.TagType, flag, flagBits);
                 return true;
             }
             catch (Exception ex)
@@ -3374,7 +3374,7 @@ namespace ValbeVia
         {
             try
             {
-                LLRP.LlrpManager.Instance.WriteSensorInterval(LLRP_SetFlags_Callback, tagInfo.Epc, sensorSampleInterval);
+                LLRP.LlrpManager.Instance.WriteSensorInterval(LLRP_Command_Callback, tagInfo.Epc, sensorSampleInterval);
                 return true;
             }
             catch (Exception ex)
@@ -3433,7 +3433,7 @@ namespace ValbeVia
         /// restores Read and Stop from _isReadingTags, logs the command name, and on a timeout
         /// while connected closes the connection.
         /// </summary>
-        private void LLRP_SetFlags_Callback(bool status, string command)
+        private void LLRP_Command_Callback(bool status, string command)
         {
             EnableOpenClose = true;
             EnableReadButton = !_isReadingTags;
