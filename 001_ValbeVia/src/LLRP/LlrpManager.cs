@@ -179,9 +179,8 @@ namespace ValbeVia.LLRP
         }
     
         /// <summary>
-        /// AccessSpec IDs. The read and write handlers compare against the literals 1100, 1101 and
-        /// 1010, so changing ReadTagMemory, ReadTagMemoryAppend or WriteTagFlags here also requires
-        /// changing those literals.
+        /// AccessSpec IDs. The read and write handlers tell the read stages and the flag write apart
+        /// by ReadTagMemory, ReadTagMemoryAppend and WriteTagFlags.
         /// </summary>
         private enum AccessSpecOperation : uint
         {
@@ -614,13 +613,13 @@ namespace ValbeVia.LLRP
                         switch (tagType)
                         {
                             case ProgramConstants.PrivevelTagType.PCTOLD100:
-                                count = 7; //NOTE: was 8 before Mfg RO removal
+                                count = (int)ProgramConstants.PrivevelTagTypeReadCounts.PCTOLD100; //NOTE: was 8 before Mfg RO removal
                                 break;
                             case ProgramConstants.PrivevelTagType.PCT100:
-                                count = 6;
+                                count = (int)ProgramConstants.PrivevelTagTypeReadCounts.PCT100;
                                 break;
                             case ProgramConstants.PrivevelTagType.PCT200:
-                                count = 80; //NOTE: was 160 before Mfg RO removal. 160 = 70 IEEE1073.7 nomenclature + 58 Mfg RO words + 32 User words (all hex words)
+                                count = (int)ProgramConstants.PrivevelTagTypeReadCounts.PCT200; //NOTE: was 160 before Mfg RO removal. 160 = 70 IEEE1073.7 nomenclature + 58 Mfg RO words + 32 User words (all hex words)
                                 break;
                             default:
                                 count = 0;
@@ -891,7 +890,7 @@ namespace ValbeVia.LLRP
                         _logger.Debug("Memory Read data " + String.Join(" ", read.ReadData.data.Select(x => x.ToString("X4"))));
                         
                         //First read op complete. Start second operation to read Memory Data into a buffer
-                        if (tagData?.AccessSpecID?.AccessSpecID == 1100) //Changed due to Mfg RO removal. Was 1200
+                        if (tagData?.AccessSpecID?.AccessSpecID == (uint)AccessSpecOperation.ReadTagMemory) //Changed due to Mfg RO removal. Was 1200
                         {
                             // The tag type is taken from the EPC of the answering tag, not from
                             // the type the caller passed to ReadTagMemory.
@@ -959,7 +958,7 @@ namespace ValbeVia.LLRP
                             }
                         }
                         //This is the second op complete, so end
-                        else if (tagData?.AccessSpecID?.AccessSpecID == 1101) //Changed due to Mfg RO removal. Was 1201
+                        else if (tagData?.AccessSpecID?.AccessSpecID == (uint)AccessSpecOperation.ReadTagMemoryAppend) //Changed due to Mfg RO removal. Was 1201
                         {
                             // The append stage reuses _tagMemory from the first stage and passes
                             // it the remaining words.
@@ -1036,7 +1035,7 @@ namespace ValbeVia.LLRP
                             StopRoSpec(null, RoSpecOperation.All);
                             SetTagWriteEvent(epc, true, $"Memory write success");
                         }
-                        else if (tagData?.AccessSpecID?.AccessSpecID == 1010 && write.Result == ENUM_C1G2WriteResultType.Nonspecific_Reader_Error)
+                        else if (tagData?.AccessSpecID?.AccessSpecID == (uint)AccessSpecOperation.WriteTagFlags && write.Result == ENUM_C1G2WriteResultType.Nonspecific_Reader_Error)
                         {
                             //Not really an error, setting flags is treated as completed successfully.
                             _logger.Debug($"Memory Write error:{write.Result} ({write.Length} words)");
@@ -1375,7 +1374,7 @@ namespace ValbeVia.LLRP
             PARAM_C1G2Write writeCmd = new PARAM_C1G2Write();
             writeCmd.OpSpecID = (ushort)OperationSpecId.WriteTagStartTime;  //can be 0 - 65535 
             writeCmd.MB = new TwoBits(3);   
-            writeCmd.WordPointer = ( 5 );
+            writeCmd.WordPointer = 5;
             writeCmd.WriteData = UInt16Array.FromHexString(startTimeSecs);
             writeCmd.AccessPassword = 0;
             addAccMsg.AccessSpec.AccessCommand.AccessCommandOpSpec.Add(writeCmd);
@@ -1420,7 +1419,7 @@ namespace ValbeVia.LLRP
             PARAM_C1G2Write writeCmd = new PARAM_C1G2Write();
             writeCmd.OpSpecID = (ushort)OperationSpecId.WriteSensorInterval;  //can be 0 - 65535 
             writeCmd.MB = new TwoBits(3);  
-            writeCmd.WordPointer = (3);
+            writeCmd.WordPointer = 3;
             // X4 gives exactly one word; for example 60 becomes "003C", so the whole ushort range
             // fits in the single word at word 3.
             writeCmd.WriteData = UInt16Array.FromHexString(sensorSampleInterval.ToString("X4"));
@@ -1586,7 +1585,7 @@ namespace ValbeVia.LLRP
             aiSpec.AISpecStopTrigger.DurationTrigger = 1000;
 
             aiSpec.AntennaIDs = new UInt16Array();
-            aiSpec.AntennaIDs.Add((ushort)1);
+            aiSpec.AntennaIDs.Add(1);
             aiSpec.InventoryParameterSpec = new PARAM_InventoryParameterSpec[1];
             aiSpec.InventoryParameterSpec[0] = new PARAM_InventoryParameterSpec();
             // Adding 1000 keeps the IDs apart from the ROSpec IDs; for example GetTagInventory 123
@@ -1863,11 +1862,11 @@ namespace ValbeVia.LLRP
         /// </summary>
         private MSG_GET_READER_CAPABILITIES_RESPONSE Get_Reader_Capability()
         {
-            MSG_GET_READER_CAPABILITIES getRdrCapbility = new MSG_GET_READER_CAPABILITIES();
+            MSG_GET_READER_CAPABILITIES getRdrCapability = new MSG_GET_READER_CAPABILITIES();
 
             _logger.Info("Sending Get_Reader_Capability message.");
 
-            MSG_GET_READER_CAPABILITIES_RESPONSE response = _reader.GET_READER_CAPABILITIES(getRdrCapbility, out _msgErr, _readerTimeout);
+            MSG_GET_READER_CAPABILITIES_RESPONSE response = _reader.GET_READER_CAPABILITIES(getRdrCapability, out _msgErr, _readerTimeout);
             LogResponse("Get_Reader_Capability", response);
             return response;
         }
