@@ -129,13 +129,13 @@ namespace ValbeVia.TagMemory
                 // recorded row (the second word of a ranged row such as "5-6"), or 0 on the first
                 // call. The caller must therefore pass data whose first element is that word; after
                 // rows up to word 19, for example, data[0] is taken as word 20.
-                int numOfIterations = _memoryWrapper.Count > 0
+                int startWord = _memoryWrapper.Count > 0
                     ? Convert.ToInt32(_memoryWrapper[_memoryWrapper.Count - 1].WordNumber.Split('-').Last()) + 1
                     : 0;
 
                 // Once a row for word 79 exists, every word is decoded and the call changes
                 // nothing.
-                if (numOfIterations >= WordCount)
+                if (startWord >= WordCount)
                 {
                     return true;
                 }
@@ -144,15 +144,15 @@ namespace ValbeVia.TagMemory
 
                 foreach (var pair in _wordDescriptions)
                 {
-                    int keyVal = pair.Key;
-                    // Index of this word inside the current chunk. The keyVal >= numOfIterations
+                    int wordNumber = pair.Key;
+                    // Index of this word inside the current chunk. The wordNumber >= startWord
                     // test below skips words already decoded, so this index is never negative when
                     // used.
-                    int delVal = keyVal - numOfIterations;
+                    int dataIndex = wordNumber - startWord;
 
-                    if (keyVal >= numOfIterations)
+                    if (wordNumber >= startWord)
                     {
-                        string wordNumInString = keyVal.ToString();
+                        string wordNumInString = wordNumber.ToString();
                         string wordData = string.Empty;
                         string translatedData = string.Empty;
 
@@ -165,9 +165,9 @@ namespace ValbeVia.TagMemory
                             case MemoryDataTypes.AvgHumidity:
                             case MemoryDataTypes.AvgLight:
                                 {
-                                    // Equivalent to delVal + 1 > data.Count - 1, meaning the
+                                    // Equivalent to dataIndex + 1 > data.Count - 1, meaning the
                                     // second word would fall past the chunk's end.
-                                    if (keyVal + 1 > data.Count - 1 + numOfIterations)
+                                    if (wordNumber + 1 > data.Count - 1 + startWord)
                                     {
                                         abort = true;
                                         // This break leaves only the switch. The abort flag
@@ -176,8 +176,8 @@ namespace ValbeVia.TagMemory
                                         break;
                                     }
 
-                                    wordNumInString += "-" + (keyVal + 1);
-                                    wordData = $"{data[delVal]:X4} {data[delVal + 1]:X4}";
+                                    wordNumInString += "-" + (wordNumber + 1);
+                                    wordData = $"{data[dataIndex]:X4} {data[dataIndex + 1]:X4}";
 
                                     if (pair.Value.Item2 == MemoryDataTypes.StartTime)
                                     {
@@ -186,26 +186,26 @@ namespace ValbeVia.TagMemory
                                         // is cast to a DateTime, stored for the wake-count rows
                                         // and shown in general date/time format; the other
                                         // two-word types are cast to text.
-                                        _startTime = (DateTime) TranslateValue((((uint)data[delVal]) << 16 | data[delVal + 1]), pair.Value.Item2);
+                                        _startTime = (DateTime) TranslateValue((((uint)data[dataIndex]) << 16 | data[dataIndex + 1]), pair.Value.Item2);
                                         translatedData = _startTime.ToString("G");
                                     }
                                     else
                                     {
-                                        translatedData = (string) TranslateValue((((uint)data[delVal]) << 16 | data[delVal + 1]), pair.Value.Item2);
+                                        translatedData = (string) TranslateValue((((uint)data[dataIndex]) << 16 | data[dataIndex + 1]), pair.Value.Item2);
                                     }
 
                                     break;
                                 }
                             default:
                                 {
-                                    // A one-word value needs only delVal to fall inside the chunk.
-                                    if (keyVal > data.Count - 1 + numOfIterations)
+                                    // A one-word value needs only dataIndex to fall inside the chunk.
+                                    if (wordNumber > data.Count - 1 + startWord)
                                     {
                                         abort = true;
                                         break;
                                     }
 
-                                    ushort currentVal = data[delVal];
+                                    ushort currentVal = data[dataIndex];
                                     wordData = currentVal.ToString("X4");
                                     if (pair.Value.Item2 == MemoryDataTypes.WakeCount)
                                     {
@@ -246,7 +246,7 @@ namespace ValbeVia.TagMemory
                         // Two-word rows carry a ranged word number such as "72-73", while the
                         // address is the first word's byte offset, "90h".
                         _memoryWrapper.Add(new TagMemoryWrapper
-                            {WordNumber = wordNumInString, WordAddress = (keyVal * 2).ToString("X2") + "h", Description = pair.Value.Item1, WordData = wordData, TranslatedValue = translatedData});
+                            {WordNumber = wordNumInString, WordAddress = (wordNumber * 2).ToString("X2") + "h", Description = pair.Value.Item1, WordData = wordData, TranslatedValue = translatedData});
                     }
                 }
             }
