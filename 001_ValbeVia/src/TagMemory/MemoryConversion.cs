@@ -263,20 +263,20 @@ namespace ValbeVia.TagMemory
         {
             // The word is taken as a whole Fahrenheit value and converted to Celsius; e.g. 77
             // gives "25.0°C, 77.0°F".
-            double uVal = (double)dataWord;
-            double tempC = ((double)uVal - 32) / 1.8;
+            double uVal = dataWord;
+            double tempC = (uVal - 32) / 1.8;
             double tempF = uVal;
-            return String.Format(String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF));
+            return String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF);
         }
 
         private static string GetTemperature_300(UInt16 dataWord)
         {
-            int wtdVal = (int)dataWord;
+            int wtdVal = dataWord;
             // Both scales are linear over the full 16-bit range: 0 gives -45.0°C and -49.0°F, and
             // 65535 gives 130.0°C and 266.0°F; neither 0 nor 0xFFFF is turned into "N/A".
             double tempC = -45 + 175 * (wtdVal / 65535.0);
             double tempF = -49 + 315 * ( wtdVal / 65535.0);
-            return String.Format(String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF));
+            return String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF);
         }
 
         // get temp Celsius.. done by matlab conversion
@@ -289,7 +289,7 @@ namespace ValbeVia.TagMemory
             int wtdVal = (ushort)(dataWord >> MPS_TEMP_DROP);
             double tempC = -66.875 + 218.75 * ( wtdVal / 4096.0);
             double tempF = tempC * 1.8 + 32;
-            return String.Format(String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF));
+            return String.Format("{0:F1}°C, {1:F1}°F", tempC, tempF);
         }
 
         // get temperature for 200 series
@@ -346,13 +346,13 @@ namespace ValbeVia.TagMemory
                     // on the straight line between that entry and the one below it. For example,
                     // word 600 gives a ratio of 14.151, between 12.081 (20) and 14.674 (15), so 20
                     // − 2.070 × 5 / 2.593 = 16.0°C and 60.8°F.
-                    temperature = LinearInterpolate(((KeyValuePair<double, int>)KOhmsToDegC.ElementAt(index - 1)).Key, ((KeyValuePair<double, int>)KOhmsToDegC.ElementAt(index)).Key,
-                                                        ((KeyValuePair<double, int>)KOhmsToDegC.ElementAt(index - 1)).Value, ((KeyValuePair<double, int>)KOhmsToDegC.ElementAt(index)).Value, tempConvertedVal);
+                    temperature = LinearInterpolate(KOhmsToDegC.ElementAt(index - 1).Key, KOhmsToDegC.ElementAt(index).Key,
+                                                        KOhmsToDegC.ElementAt(index - 1).Value, KOhmsToDegC.ElementAt(index).Value, tempConvertedVal);
                 }
             }
 
             // Celsius to Fahrenheit to return both     
-            return String.Format(String.Format("{0:F1}°C, {1:F1}°F", temperature, (temperature * 1.8 + 32)));
+            return String.Format("{0:F1}°C, {1:F1}°F", temperature, (temperature * 1.8 + 32));
         }
 
         // get light lux for OLD 100 series
@@ -378,7 +378,7 @@ namespace ValbeVia.TagMemory
 
             // The word is scaled to 0–3 V over 256 steps and passed through a cubic fit; e.g. 128
             // gives 1.5 V and 557.72 − 2104.72 + 1551.90 + 855.24 = 860.14 Lux.
-            double volts = ((double)(double)data / 256.0 ) * 3;
+            double volts = ((double)data / 256.0 ) * 3;
 
             double lightLux = 165.25 * volts * volts * volts - 935.43 * volts * volts + 1034.6 * volts  + 855.24;
             if (lightLux < 0)

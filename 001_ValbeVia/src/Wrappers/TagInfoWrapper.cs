@@ -278,13 +278,12 @@ namespace ValbeVia.Wrappers
             try
             {
                 // Takes the first dictionary key the EPC starts with, so if one header were a
-                // prefix of another, enumeration order would decide the type; the stored value is
-                // cast to PrivevelTagType.
+                // prefix of another, enumeration order would decide the type.
                 foreach (var pre in ProgramConstants.PCHeaderDictionary.Keys)
                 {
                     if (epc.StartsWith(pre))
                     {
-                        return (ProgramConstants.PrivevelTagType)ProgramConstants.PCHeaderDictionary[pre];
+                        return ProgramConstants.PCHeaderDictionary[pre];
                     }
                 }
 
