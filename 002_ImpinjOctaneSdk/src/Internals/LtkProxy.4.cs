@@ -174,8 +174,8 @@ namespace Impinj.OctaneSdk.Internals
 		public Result Transact_GET_REPORT(string whence, out MSG_RO_ACCESS_REPORT responseMsg)
 		{
 			string whoami = "GET_REPORT";
-			MSG_GET_REPORT mSG_GET_REPORT = new MSG_GET_REPORT();
-			Type typeFromHandle = typeof(MSG_RO_ACCESS_REPORT);
+			MSG_GET_REPORT getReport = new MSG_GET_REPORT();
+			Type reportType = typeof(MSG_RO_ACCESS_REPORT);
 			int timeoutInMs = 8000;
 			Message message = null;
 			responseMsg = null;
@@ -184,10 +184,10 @@ namespace Impinj.OctaneSdk.Internals
 			lock (this.transactionLock)
 			{
 				this.divertReportsToResponseQueue = true;
-				result = this.sendMessage(mSG_GET_REPORT);
+				result = this.sendMessage(getReport);
 				if (Result.Success == result)
 				{
-					result = this.receiveMessageOfType(typeFromHandle, timeoutInMs, out message);
+					result = this.receiveMessageOfType(reportType, timeoutInMs, out message);
 				}
 				if (Result.Success == result)
 				{
@@ -238,22 +238,22 @@ namespace Impinj.OctaneSdk.Internals
 		public Result Transact(string whoami, string whence, Message sendMsg, out Message responseMsg)
 		{
 			Result result = Result.Success;
-			int num = 8000;
+			int timeoutInMs = 8000;
 			responseMsg = null;
-			Type type = null;
+			Type responseType = null;
 			this.logTraceEntry(whoami, whence);
-			Type type2 = sendMsg.GetType();
+			Type commandType = sendMsg.GetType();
 			// A command missing from responseTypeTable is still sent. Its reply is then matched by
 			// MSG_ID alone, from messages of any type.
-			if (LtkProxy.responseTypeTable.ContainsKey(type2))
+			if (LtkProxy.responseTypeTable.ContainsKey(commandType))
 			{
-				type = LtkProxy.responseTypeTable[type2];
+				responseType = LtkProxy.responseTypeTable[commandType];
 			}
 			else
 			{
 				this.Log(LogLevel.Error, LogOrigin.Internal, "Command type {0} has no associated response type", new object[]
 				{
-					type2
+					commandType
 				});
 			}
 			lock (this.transactionLock)
@@ -264,13 +264,13 @@ namespace Impinj.OctaneSdk.Internals
 				{
 					while (true)
 					{
-						if (null != type)
+						if (null != responseType)
 						{
-							result = this.receiveMessageOfType(type, num, out message);
+							result = this.receiveMessageOfType(responseType, timeoutInMs, out message);
 						}
 						else
 						{
-							result = this.receiveMessage(num, out message);
+							result = this.receiveMessage(timeoutInMs, out message);
 						}
 						if (Result.Success != result)
 						{
@@ -339,8 +339,8 @@ namespace Impinj.OctaneSdk.Internals
 			{
 				sendMsg.ToString()
 			});
-			bool flag = LtkConnResult.Ok == this.readerConn.SendMessage(sendMsg);
-			if (!flag)
+			bool sent = LtkConnResult.Ok == this.readerConn.SendMessage(sendMsg);
+			if (!sent)
 			{
 				result = Result.SendMessageFailed;
 				this.Log(LogLevel.Error, LogOrigin.Trace, "Send failed: {0}", new object[]
@@ -359,8 +359,8 @@ namespace Impinj.OctaneSdk.Internals
 			message = null;
 			while (true)
 			{
-				Message message2;
-				Result result = this.receiveMessage(timeoutInMs, out message2);
+				Message inMsg;
+				Result result = this.receiveMessage(timeoutInMs, out inMsg);
 				switch (result)
 				{
 				case Result.Success:
@@ -390,26 +390,26 @@ namespace Impinj.OctaneSdk.Internals
 				}
 				this.Log(LogLevel.Trace, LogOrigin.Internal, "Receive LTKXML {0}", new object[]
 				{
-					message2.ToString()
+					inMsg.ToString()
 				});
-				Type type = message2.GetType();
-				if (type == messageType)
+				Type inType = inMsg.GetType();
+				if (inType == messageType)
 				{
-					message = message2;
+					message = inMsg;
 					return Result.Success;
 				}
-				if (type == typeof(MSG_ERROR_MESSAGE))
+				if (inType == typeof(MSG_ERROR_MESSAGE))
 				{
 					this.Log(LogLevel.Error, LogOrigin.Internal, "{0} message received while waiting for message {1}", new object[]
 					{
-						type,
+						inType,
 						messageType
 					});
 					return Result.ReceivedErrorMessage;
 				}
 				this.Log(LogLevel.Warning, LogOrigin.Internal, "Unexpected message {0} while waiting for message {1}, retrying", new object[]
 				{
-					type,
+					inType,
 					messageType
 				});
 			}
@@ -421,14 +421,14 @@ namespace Impinj.OctaneSdk.Internals
 		private Result receiveMessage(int timeoutInMs, out Message inMsg)
 		{
 			Result result = Result.Success;
-			bool flag = true;
+			bool firstPass = true;
 			while (true)
 			{
-				bool flag2 = false;
+				bool signalled = false;
 				inMsg = null;
-				if (!flag)
+				if (!firstPass)
 				{
-					flag2 = this.responseEvent.WaitOne(timeoutInMs);
+					signalled = this.responseEvent.WaitOne(timeoutInMs);
 				}
 				lock (this.responseQueue)
 				{
@@ -453,12 +453,12 @@ namespace Impinj.OctaneSdk.Internals
 					result = Result.LostConnection;
 					break;
 				}
-				if (!flag && !flag2)
+				if (!firstPass && !signalled)
 				{
 					result = Result.Timeout;
 					break;
 				}
-				flag = false;
+				firstPass = false;
 			}
 			return result;
 		}
@@ -479,10 +479,10 @@ namespace Impinj.OctaneSdk.Internals
 				});
 				return Result.ResponseStatusMalformed;
 			}
-			PARAM_LLRPStatus pARAM_LLRPStatus = null;
+			PARAM_LLRPStatus llrpStatus = null;
 			try
 			{
-				pARAM_LLRPStatus = (field.GetValue(responseMsg) as PARAM_LLRPStatus);
+				llrpStatus = (field.GetValue(responseMsg) as PARAM_LLRPStatus);
 			}
 			catch
 			{
@@ -492,7 +492,7 @@ namespace Impinj.OctaneSdk.Internals
 				});
 				return Result.ResponseStatusMalformed;
 			}
-			if (null == pARAM_LLRPStatus)
+			if (null == llrpStatus)
 			{
 				this.Log(LogLevel.Error, LogOrigin.Internal, "{0} LLRPStatus is missing", new object[]
 				{
@@ -500,19 +500,19 @@ namespace Impinj.OctaneSdk.Internals
 				});
 				return Result.ResponseStatusMalformed;
 			}
-			if (pARAM_LLRPStatus.StatusCode != ENUM_StatusCode.M_Success)
+			if (llrpStatus.StatusCode != ENUM_StatusCode.M_Success)
 			{
 				this.Log(LogLevel.Error, LogOrigin.TraceDeeper, "{0} LLRPStatus {1}", new object[]
 				{
 					type,
-					pARAM_LLRPStatus.StatusCode
+					llrpStatus.StatusCode
 				});
 				return Result.ResponseStatusUnsuccessful;
 			}
 			this.Log(LogLevel.Debug, LogOrigin.TraceDeeper, "{0} LLRPStatus good", new object[]
 			{
 				type,
-				pARAM_LLRPStatus.StatusCode
+				llrpStatus.StatusCode
 			});
 			return Result.Success;
 		}
@@ -547,9 +547,9 @@ namespace Impinj.OctaneSdk.Internals
 			{
 				return result;
 			}
-			MSG_START_ROSPEC mSG_START_ROSPEC = new MSG_START_ROSPEC();
-			mSG_START_ROSPEC.ROSpecID = 101u;
-			result = this.Transact_START_ROSPEC(whence, mSG_START_ROSPEC);
+			MSG_START_ROSPEC startRoSpec = new MSG_START_ROSPEC();
+			startRoSpec.ROSpecID = 101u;
+			result = this.Transact_START_ROSPEC(whence, startRoSpec);
 			return result;
 		}
 		private Result stopScanning()
@@ -560,9 +560,9 @@ namespace Impinj.OctaneSdk.Internals
 			{
 				return result;
 			}
-			MSG_STOP_ROSPEC mSG_STOP_ROSPEC = new MSG_STOP_ROSPEC();
-			mSG_STOP_ROSPEC.ROSpecID = 101u;
-			result = this.Transact_STOP_ROSPEC(whence, mSG_STOP_ROSPEC);
+			MSG_STOP_ROSPEC stopRoSpec = new MSG_STOP_ROSPEC();
+			stopRoSpec.ROSpecID = 101u;
+			result = this.Transact_STOP_ROSPEC(whence, stopRoSpec);
 			return result;
 		}
 		/// <summary>
@@ -571,16 +571,16 @@ namespace Impinj.OctaneSdk.Internals
 		/// </summary>
 		private Result resumeEventsAndReports()
 		{
-			string text = "ResumeEventsAndReports";
-			Result result = this.checkConnected(text);
+			string whence = "ResumeEventsAndReports";
+			Result result = this.checkConnected(whence);
 			if (Result.Success != result)
 			{
 				return result;
 			}
-			result = this.Transact_ENABLE_EVENTS_AND_REPORTS(text);
+			result = this.Transact_ENABLE_EVENTS_AND_REPORTS(whence);
 			if (Result.Success == result)
 			{
-				this.refreshStatus(text, StatusRefresh.Everything);
+				this.refreshStatus(whence, StatusRefresh.Everything);
 			}
 			return result;
 		}
@@ -603,8 +603,8 @@ namespace Impinj.OctaneSdk.Internals
 				"1.0.0.240"
 			});
 			this.readerConn = new LtkConnection();
-			bool flag = LtkConnResult.Ok == this.readerConn.Connect(readerName, port);
-			if (!flag)
+			bool connected = LtkConnResult.Ok == this.readerConn.Connect(readerName, port);
+			if (!connected)
 			{
 				result = Result.ReaderNotOnNetwork;
 			}
@@ -622,12 +622,12 @@ namespace Impinj.OctaneSdk.Internals
 		}
 		private Result disconnect()
 		{
-			string text = "Disconnect";
+			string whence = "Disconnect";
 			if (null == this.readerConn)
 			{
 				this.Log(LogLevel.Error, LogOrigin.ApiInput, "{0}: Not connected to a reader", new object[]
 				{
-					text
+					whence
 				});
 				return Result.NotConnected;
 			}
@@ -635,13 +635,13 @@ namespace Impinj.OctaneSdk.Internals
 			// teardown goes ahead even if the reader never replies.
 			if (ApplicationConnectionState.Connected == this.Status.Connection)
 			{
-				this.Transact_CLOSE_CONNECTION(text);
+				this.Transact_CLOSE_CONNECTION(whence);
 			}
 			this.detachAndClose();
 			this.Status.Connection = ApplicationConnectionState.NotConnected;
 			this.Log(LogLevel.Info, LogOrigin.Internal, "{0}: now disconnected", new object[]
 			{
-				text
+				whence
 			});
 			return Result.Success;
 		}
