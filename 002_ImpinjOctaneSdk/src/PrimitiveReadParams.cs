@@ -35,8 +35,7 @@ namespace Impinj.OctaneSdk
 
         public override object Clone()
         {
-            PrimitiveReadParams newPrimitiveReadParams = new PrimitiveReadParams(this);
-            return (newPrimitiveReadParams);
+            return new PrimitiveReadParams(this);
         }
     }
 }

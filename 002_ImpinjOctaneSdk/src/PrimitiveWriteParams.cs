@@ -102,8 +102,7 @@ namespace Impinj.OctaneSdk
         {
             // Clone copies through the copy constructor, so the copy has the same five fields and
             // can be changed without affecting the original.
-            PrimitiveWriteParams rs = new PrimitiveWriteParams(this);
-            return rs;
+            return new PrimitiveWriteParams(this);
         }
 
     } // end class PrimitiveWriteParams

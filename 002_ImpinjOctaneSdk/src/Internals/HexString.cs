@@ -28,8 +28,8 @@ namespace Impinj.OctaneSdk.Internals
 			{
 			// Deletes every hex digit. Anything left over makes the string invalid, and an empty
 			// string passes.
-			string invalidPattern = @"[0-9a-fA-F]";
-			string validated = Regex.Replace ( hexString, invalidPattern, string.Empty );
+			string allowedPattern = @"[0-9a-fA-F]";
+			string validated = Regex.Replace ( hexString, allowedPattern, string.Empty );
 			if( string.Empty != validated )
 				{
 				return Result.InvalidSettings;
@@ -40,8 +40,8 @@ namespace Impinj.OctaneSdk.Internals
 		public static Result ValidateTargetTagContent ( string hexString )
 			{
 			// Also allows x or X anywhere, so a "0x" prefix passes.
-			string invalidPattern = @"[0-9a-fA-FxX]";
-			string validated = Regex.Replace ( hexString, invalidPattern, string.Empty );
+			string allowedPattern = @"[0-9a-fA-FxX]";
+			string validated = Regex.Replace ( hexString, allowedPattern, string.Empty );
 			if( string.Empty != validated )
 				{
 				return Result.InvalidSettings;
