@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Impinj.OctaneSdk;
 
-namespace OctaneSdk.Impinj.OctaneSdk
+namespace Impinj.OctaneSdk
 {
     /// <summary>
     /// Looks up which tag-reading modes may be used for a given reader model and regulatory
