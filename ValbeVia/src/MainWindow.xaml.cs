@@ -1771,17 +1771,17 @@ namespace ValbeVia
 
                         }
 
-                        bool PROCESSED = false;
+                        bool processed = false;
                         string tagKey;
                         lock (m_InternalTagInfoList.SyncRoot)
                         {
                             // The key joins EPC, bank name and offset, so the same tag read from
                             // another bank or offset is kept as a separate entry.
                             tagKey = tagID + readEvent.MemoryBank.ToString() +readEvent.MemoryBankDataOffset.ToString();
-                            PROCESSED = m_InternalTagInfoList.ContainsKey(tagKey);
+                            processed = m_InternalTagInfoList.ContainsKey(tagKey);
                         }
 
-                        if (PROCESSED == true)
+                        if (processed == true)
                         {
                             //add new read information into list item 
                             ListViewItem listViewItem = (ListViewItem)m_InternalTagInfoList[tagKey];
@@ -2590,14 +2590,14 @@ namespace ValbeVia
                 string tagKey;
                 string tagID = t.Epc.ToString().Replace(" ", "");
 
-                bool PROCESSED = false;
+                bool processed = false;
                 lock (m_InternalTagInfoList.SyncRoot)
                 {
                     tagKey = tagID;
-                    PROCESSED = m_InternalTagInfoList.ContainsKey(tagKey);
+                    processed = m_InternalTagInfoList.ContainsKey(tagKey);
                 }
 
-                if (PROCESSED == true)
+                if (processed == true)
                 {
                     //add new read information into list item 
                     ListViewItem listViewItem = (ListViewItem)m_InternalTagInfoList[tagKey];

@@ -64,8 +64,8 @@ namespace ValbeVia
       // data context is the class for interactivity
       this.DataContext = this;
 
-      // populate dictionary of values
-      CreateSettingsDictionary();
+      // populate the list of settings
+      CreateSettingsList();
       _logger.Event("EventType=PopupDialog, Name={0}", this.Name);
     }
     #endregion
@@ -157,7 +157,7 @@ namespace ValbeVia
     #endregion
 
     #region Private Functions
-    private void CreateSettingsDictionary()
+    private void CreateSettingsList()
     {
       foreach(var setting in Properties.Settings.Default.Properties)
       {
